@@ -1,0 +1,9 @@
+using System;
+
+namespace Jalreza.XNA
+{
+	public class TapjoyEventArgs : EventArgs
+	{
+		public int Amount { get; set; }
+	}
+}
