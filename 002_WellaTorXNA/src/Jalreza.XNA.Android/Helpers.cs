@@ -3,7 +3,6 @@ using Android.Content;
 using Android.Content.PM;
 using Android.Content.Res;
 using Android.Net;
-using Android.Locations;
 using Android.Util;
 
 namespace Jalreza.XNA

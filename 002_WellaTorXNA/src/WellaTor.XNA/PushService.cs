@@ -6,7 +6,6 @@ using Android;
 using Microsoft.Xna.Framework;
 using Android.Graphics;
 using Microsoft.Xna.Framework.Graphics;
-using Android.Media;
 using Android.OS;
 
 namespace Jalreza.XNA

@@ -1,11 +1,9 @@
 using Jalreza.Core;
 using Jalreza.Core.Conversion;
-using Jalreza.XNA.Helper;
 using Microsoft.Xna.Framework;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Jalreza.Core.Util;
 
 namespace Jalreza.XNA
 {

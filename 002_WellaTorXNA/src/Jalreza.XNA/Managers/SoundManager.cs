@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Media;
 using System.Collections.Generic;
 using System.Linq;
 using Jalreza.Core;
-using Jalreza.Core.Extensions;
 
 namespace Jalreza.XNA
 {

@@ -29,8 +29,8 @@ namespace Jalreza.XNA
         protected float _scaleX = float.NaN;
         protected float _scaleY = float.NaN;
         protected float _rotate = float.NaN;
-        protected HorizontalAlignment _horizontalAlignment = HorizontalAlignment.Center;
-        protected VerticalAlignment _verticalAlignment = VerticalAlignment.Middle;
+        protected HorizontalAlignment _horizontalAlignment = HorizontalAlignment.None;
+        protected VerticalAlignment _verticalAlignment = VerticalAlignment.None;
 
         public bool RenderAlphaInvalid;
         protected byte? _alpha;

@@ -16,7 +16,7 @@ namespace BattlePillars.Droid
 		private JalrezaGame _game;
 		private ISharedPreferences _sharedPreferences;
 
-		public AndroidFacebookService(JalrezaGame game)
+		public AndroidFacebookService(JalrezaGame game) : base(game)
 		{
 			_game = game;
 

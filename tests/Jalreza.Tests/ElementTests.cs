@@ -1,0 +1,88 @@
+using System.Collections.Generic;
+using System.Linq;
+using Jalreza.XNA;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Xunit;
+
+namespace Jalreza.Tests
+{
+	[Collection("App")]
+	public class ElementTests
+	{
+		private readonly AppFixture _app;
+
+		public ElementTests(AppFixture app)
+		{
+			_app = app;
+		}
+
+		private static readonly Color Panel = new Color(24, 40, 110);
+
+		private ElementComponent Play(string file)
+		{
+			_app.Game.Elapsed = 0.11f;
+			var element = new ElementComponent(_app.Game) { ElementFile = file };
+			element.Setup();
+			element.Update();
+			return element;
+		}
+
+		private void Step(ElementComponent element, int updates, float elapsed)
+		{
+			_app.Game.Elapsed = elapsed;
+			for (int i = 0; i < updates; i++)
+				element.Update();
+		}
+
+		[Fact]
+		public void ElementLoadsLaysOutStepsLoopsGoesToStateAndPlaysItsSound()
+		{
+			using (_app.Elements(
+				"Child", @"{ ""States"": [ { ""Name"": ""Idle"", ""Children"": [ { ""$type"": ""Sprite"", ""Texture"": ""button"", ""Width"": 64, ""Height"": 32 } ] } ] }",
+				"Hero", @"{ ""Name"": ""Hero"", ""FramesPerSecond"": 10, ""InitialState"": ""Intro"", ""Width"": 400, ""Height"": 300,
+					""States"": [
+						{ ""Name"": ""Intro"", ""MaxFrame"": 3, ""Loops"": true, ""LoopCount"": 1, ""GoToState"": ""Idle"",
+							""Events"": { ""2"": { ""Name"": ""sound"", ""Parameter"": ""click"" } },
+							""Children"": [
+								{ ""$type"": ""Sprite"", ""Texture"": ""panel"", ""Width"": 100, ""Height"": 50, ""ScaleX"": 1.5, ""Top"": 10, ""Right"": 20, ""HorizontalAlignment"": ""Right"" },
+								{ ""$type"": ""TextObject"", ""TextKey"": ""welcome"" },
+								{ ""$type"": ""ChildElement"", ""ElementFile"": ""Child"", ""Left"": 8, ""Top"": 200, ""Width"": 64, ""Height"": 32 } ] },
+						{ ""Name"": ""Idle"" } ] }"))
+			{
+				var hero = Play("Hero");
+
+				var children = hero.StateComponent.Children;
+				Assert.IsType<SpriteComponent>(children[0]);
+				Assert.Equal("Welcome to Fuel and Fury", AppFixture.Field(children[1], "_text"));
+				var child = Assert.IsType<ElementComponent>(children[2]);
+				Assert.Equal(new Rectangle(8, 200, 64, 32), child.WorldRectangle);
+				Assert.IsType<SpriteComponent>(child.StateComponent.Children[0]);
+
+				//right aligned 20 from the parent's 400, 10 down, 100 wide scaled by 1.5: x 280 to 430, y 10 to 60
+				var pixels = _app.Render(() => children[0].Draw());
+				Assert.Equal(Panel, pixels[15 * 1280 + 281]);
+				Assert.Equal(Panel, pixels[59 * 1280 + 429]);
+				Assert.Equal(Color.Transparent, pixels[15 * 1280 + 278]);
+				Assert.Equal(Color.Transparent, pixels[59 * 1280 + 431]);
+				Assert.Equal(Color.Transparent, pixels[61 * 1280 + 300]);
+
+				//10 frames a second: each update of 0.11 s shows the next frame; frame 0 was shown on the first update
+				Step(hero, 2, 0.11f);
+				Assert.Equal(3, hero.StateComponent.CurrentFrame);
+				Step(hero, 1, 0.11f);
+				Assert.Equal(0, hero.StateComponent.CurrentFrame);
+
+				//LoopCount 1 plays the loop once more, then the state finishes and goes to Idle
+				Step(hero, 4, 0.11f);
+				Assert.True(hero.StateComponent.Finished);
+				Step(hero, 1, 0.11f);
+				Assert.True(hero.IsState("Idle"));
+
+				//frame 2's "sound" event played the click sound through the SoundManager
+				var sounds = (Dictionary<string, SoundEffectInstance>)AppFixture.Field(_app.Get<SoundManager>(), "_instances");
+				Assert.True(sounds.ContainsKey("click"));
+			}
+		}
+	}
+}
