@@ -71,7 +71,8 @@ namespace Jalreza.Tests
 		public void Dispose()
 		{
 			Game.Dispose();
-			Directory.Delete(Temp, true);
+			if (Directory.Exists(Temp))
+				Directory.Delete(Temp, true);
 		}
 
 		private class Restore : IDisposable

@@ -16,7 +16,7 @@ namespace Jalreza.XNA
 
         public Drawable LoadImage(string url, Action<Drawable> callback)
         {
-            _lookup[url] = new Lookup()
+            _lookup[new Uri(url).ToString()] = new Lookup()
             {
                 CallBack = callback
             };

@@ -16,10 +16,10 @@ namespace Jalreza.XNA
     public static class ImageLoader
     {
         private static readonly Dictionary<Uri, Drawable> _images = new Dictionary<Uri, Drawable>();
-        private static readonly HashSet<Uri> _loading = new HashSet<Uri>();
+        private static readonly Dictionary<Uri, List<IImageUpdated>> _loading = new Dictionary<Uri, List<IImageUpdated>>();
         private static readonly HttpClient _client = new HttpClient();
 
-        //the image when it is loaded; else starts its download, returns null and calls notify when it has it
+        //the image when it is loaded; else starts its download (once), returns null and calls notify when it has it
         public static Drawable DefaultRequestImage(Uri uri, IImageUpdated notify)
         {
             lock (_images)
@@ -29,10 +29,13 @@ namespace Jalreza.XNA
                 {
                     return image;
                 }
-                if (!_loading.Add(uri))
+                List<IImageUpdated> waiting;
+                if (_loading.TryGetValue(uri, out waiting))
                 {
+                    waiting.Add(notify);
                     return null;
                 }
+                _loading[uri] = new List<IImageUpdated> { notify };
             }
 
             Task.Run(async () =>
@@ -47,8 +50,10 @@ namespace Jalreza.XNA
                 {
                 }
 
+                List<IImageUpdated> waiting;
                 lock (_images)
                 {
+                    waiting = _loading[uri];
                     _loading.Remove(uri);
                     if (image != null)
                     {
@@ -57,7 +62,7 @@ namespace Jalreza.XNA
                 }
                 if (image != null)
                 {
-                    notify.UpdatedImage(uri);
+                    waiting.ForEach(w => w.UpdatedImage(uri));
                 }
             });
             return null;

@@ -290,6 +290,8 @@ namespace Jalreza.XNA
       _effectCache.Clear();
       _soundCache.Clear();
       _musicCache.Clear();
+      _fontCache.Clear();
+      _debugTexture = null;
 
       _content.Dispose();
       CreateContentManager();

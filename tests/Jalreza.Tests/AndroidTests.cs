@@ -1,0 +1,383 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Android.App;
+using Android.Content;
+using Android.Graphics.Drawables;
+using Android.Util;
+using FuelAndFury;
+using Jalreza.Core;
+using Jalreza.XNA;
+using TalkingGame;
+using Xunit;
+
+namespace Jalreza.Tests
+{
+	//jobs 11 to 17: the Android layer as MainActivity's game registered it
+	[Collection("App")]
+	public class AndroidTests
+	{
+		private readonly AppFixture _app;
+
+		public AndroidTests(AppFixture app)
+		{
+			_app = app;
+		}
+
+		private static readonly string ShareImage = Path.Combine(AppContext.BaseDirectory, "shareimage.png");
+
+		private static void Write(FileService files, string path, string text)
+		{
+			files.Write(path, s => s.Write(Encoding.UTF8.GetBytes(text))).GetAwaiter().GetResult();
+		}
+
+		private static string Read(FileService files, string path)
+		{
+			string text = null;
+			files.Read(path, s => text = new StreamReader(s).ReadToEnd()).GetAwaiter().GetResult();
+			return text;
+		}
+
+		private Intent LastIntent()
+		{
+			var intents = _app.Activity.StartedIntents;
+			return intents[intents.Count - 1];
+		}
+
+		private static bool Until(Func<bool> condition)
+		{
+			for (int i = 0; i < 500 && !condition(); i++)
+				Thread.Sleep(20);
+			return condition();
+		}
+
+		[Fact]
+		public async Task SavedDataWritesReadsSurvivesANewLaunchDeletesAndOpensUrls()
+		{
+			var files = _app.Get<FileService>();
+			Write(files, "android-tests-slot", "level=7 <&> é\n");
+			Assert.Equal("level=7 <&> é\n", Read(files, "android-tests-slot"));
+
+			//a second launch: a new activity and a new file service read what the first wrote
+			try
+			{
+				new MainActivity();
+				Assert.Equal("level=7 <&> é\n", Read(new AndroidFileService(_app.Game), "android-tests-slot"));
+			}
+			finally
+			{
+				Microsoft.Xna.Framework.Game.Activity = _app.Activity;
+			}
+
+			await files.Delete("android-tests-slot");
+			var error = Assert.Throws<Exception>(() => Read(files, "android-tests-slot"));
+			Assert.Equal("Failed to load android-tests-slot does not exist!", error.Message);
+
+			//OpenUrl starts a VIEW intent; rating and the fan page go through it
+			int count = _app.Activity.StartedIntents.Count;
+			_app.Get<RatingService>().Rate();
+			var facebook = _app.Get<FacebookService>();
+			string page = facebook.FanPageName;
+			facebook.FanPageName = "fuelandfury";
+			try
+			{
+				facebook.OpenFanPage();
+			}
+			finally
+			{
+				facebook.FanPageName = page;
+			}
+			var opened = _app.Activity.StartedIntents.Skip(count).ToList();
+			Assert.All(opened, intent => Assert.Equal(Intent.ActionView, intent.Action));
+			Assert.Equal(new[] { "http://www.youtube.com/watch?v=oHg5SJYRHA0", "http://www.facebook.com/fuelandfury" }, opened.Select(intent => intent.Data.ToString()));
+		}
+
+		[Fact]
+		public async Task SavedDataDeleteRemovesOnlyItsOwnSaveAndAFailedWriteKeepsTheOldValue()
+		{
+			var files = _app.Get<FileService>();
+			Write(files, "android-tests-a", "one");
+			Write(files, "android-tests-b", "two");
+			await files.Delete("android-tests-a");
+			Assert.Equal("two", Read(files, "android-tests-b"));
+
+			Assert.Throws<IOException>(() => files.Write("android-tests-b", s =>
+			{
+				s.Write(Encoding.UTF8.GetBytes("half"));
+				throw new IOException("disk full");
+			}).GetAwaiter().GetResult());
+			Assert.Equal("two", Read(files, "android-tests-b"));
+			await files.Delete("android-tests-b");
+		}
+
+		[Fact]
+		public void LanguageServiceDetectsTheLocaleAndMapsKeysToTheAppsStrings()
+		{
+			CultureInfo culture = CultureInfo.CurrentCulture, ui = CultureInfo.CurrentUICulture;
+			try
+			{
+				foreach (var (locale, name, expected, roman, asian) in new[] {
+					("de-AT", "de-DE", Culture.German, true, false), ("fr-CA", "fr-FR", Culture.French, true, false),
+					("ja-JP", "ja-JP", Culture.Japanese, false, true), ("sv-SE", "en-US", Culture.English, true, false) })
+				{
+					CultureInfo.CurrentUICulture = new CultureInfo(locale);
+					var detected = new AndroidLanguageService(_app.Game);
+					Assert.Equal(expected, detected.Culture);
+					Assert.Equal(name, CultureInfo.CurrentCulture.Name);
+					Assert.Equal(name, CultureInfo.CurrentUICulture.Name);
+					Assert.Equal(roman, detected.RomanCharacters);
+					Assert.Equal(asian, detected.OversizedLarge);
+					Assert.Equal(asian, detected.NeedRemoveSpaces);
+					Assert.Equal(asian, detected.NeverRemoveSpaces);
+				}
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+				CultureInfo.CurrentUICulture = ui;
+			}
+
+			var strings = _app.Get<LanguageService>();
+			Assert.Equal("Fuel and Fury", strings.GetString("app-name", false));
+			Assert.Equal("Fuel and Fury", strings.GetString("app.name", false));
+			Assert.Equal("", strings.GetString("no_such_key", false));
+
+			//a reserved word is asked for with a leading underscore (the tests' Resources/values/TestStrings.xml has "_int")
+			bool upper = strings.ToUpper;
+			try
+			{
+				Assert.Equal("reserved", strings.GetString("int", false));
+				strings.ToUpper = true;
+				Assert.Equal("YOU EARNED <0> <1>!", strings.GetString("tapjoyreward", false));
+				Assert.Equal("Welcome to Fuel and Fury", strings.GetString("welcome", true));
+			}
+			finally
+			{
+				strings.ToUpper = upper;
+			}
+		}
+
+		[Fact]
+		public void LanguageServiceReturnsAnEmptyOrNullKeyAsItIs()
+		{
+			var strings = _app.Get<LanguageService>();
+			Assert.Equal("", strings.GetString("", false));
+			Assert.Null(strings.GetString(null, false));
+		}
+
+		[Fact]
+		public void InternetServiceReportsThisMachinesNetwork()
+		{
+			bool up = NetworkInterface.GetAllNetworkInterfaces().Any(n => n.NetworkInterfaceType != NetworkInterfaceType.Loopback && n.OperationalStatus == OperationalStatus.Up);
+			var internet = Assert.IsType<AndroidInternetService>(_app.Get<InternetService>());
+			Assert.Equal(up, internet.IsOnline());
+		}
+
+		[Fact]
+		public void ShareCopiesTheImageSendsItWithTheTextAndCompletesOnTheActivityResult()
+		{
+			var task = _app.Get<SharingService>().Share("http://fuelandfury.example", "Beat my score");
+
+			var share = LastIntent();
+			Assert.Equal(Intent.ActionSend, share.Action);
+			Assert.Equal("image/*", share.Type);
+			Assert.Equal("Beat my score", share.GetStringExtra(Intent.ExtraText));
+			string uri = share.GetParcelableExtra(Intent.ExtraStream).ToString();
+			Assert.StartsWith("file://", uri);
+			string file = Path.GetFullPath(uri.Substring("file://".Length));
+			Assert.Equal(Path.Combine(Context.DataDirectory, "sdcard", "Android", "data", _app.Activity.PackageName, "cache", "share.png"), file);
+			Assert.Equal(File.ReadAllBytes(ShareImage), File.ReadAllBytes(file));
+
+			Assert.False(task.IsCompleted);
+			_app.Activity.DispatchActivityResult(0, Result.Ok, null);
+			Assert.True(task.IsCompletedSuccessfully);
+		}
+
+		[Fact]
+		public void ShareWithoutExternalStorageUsesTheCacheFolder()
+		{
+			string state = Android.OS.Environment.ExternalStorageState;
+			Android.OS.Environment.ExternalStorageState = "removed";
+			try
+			{
+				var task = _app.Get<SharingService>().Share(null, "Beat my score");
+				string file = Path.Combine(Context.DataDirectory, "cache", "share.png");
+				Assert.Equal("file://" + file, LastIntent().GetParcelableExtra(Intent.ExtraStream).ToString());
+				Assert.Equal(File.ReadAllBytes(ShareImage), File.ReadAllBytes(file));
+				_app.Activity.DispatchActivityResult(0, Result.Canceled, null);
+				Assert.True(task.IsCompletedSuccessfully);
+			}
+			finally
+			{
+				Android.OS.Environment.ExternalStorageState = state;
+			}
+		}
+
+		[Fact]
+		public void TabletIsADisplayOfSixInchesOrMoreAndTheAnswerIsKept()
+		{
+			DisplayMetrics metrics = _app.Activity.Resources.DisplayMetrics;
+			int width = metrics.WidthPixels, height = metrics.HeightPixels;
+			float xdpi = metrics.Xdpi, ydpi = metrics.Ydpi;
+			var cache = typeof(Helpers).GetField("_isTablet", BindingFlags.NonPublic | BindingFlags.Static);
+			object cached = cache.GetValue(null);
+			try
+			{
+				//2560x1600 at 300 dpi: 10 inches
+				metrics.WidthPixels = 2560;
+				metrics.HeightPixels = 1600;
+				metrics.Xdpi = metrics.Ydpi = 300f;
+				cache.SetValue(null, null);
+				Assert.True(Helpers.IsTablet(_app.Activity));
+
+				//800x480 at 233 dpi: 4 inches; the first answer is kept until the cache is reset
+				metrics.WidthPixels = 800;
+				metrics.HeightPixels = 480;
+				metrics.Xdpi = metrics.Ydpi = 233f;
+				Assert.True(Helpers.IsTablet(_app.Activity));
+				cache.SetValue(null, null);
+				Assert.False(Helpers.IsTablet(_app.Activity));
+			}
+			finally
+			{
+				metrics.WidthPixels = width;
+				metrics.HeightPixels = height;
+				metrics.Xdpi = xdpi;
+				metrics.Ydpi = ydpi;
+				cache.SetValue(null, cached);
+			}
+		}
+
+		[Fact]
+		public async Task ImageCacheDownloadsOnceCallsBackAndThenServesFromTheCache()
+		{
+			using (var server = new PngServer())
+			{
+				var cache = new ImageCache();
+				var loaded = new TaskCompletionSource<Drawable>();
+				Assert.Null(cache.LoadImage(server.Url + "ad.png", image => loaded.TrySetResult(image)));
+				var image = await loaded.Task.WaitAsync(TimeSpan.FromSeconds(10));
+				Assert.Equal(64, image.IntrinsicWidth);
+
+				Assert.Same(image, cache.LoadImage(server.Url + "ad.png", null));
+				Assert.Equal(1, server.Count("/ad.png"));
+			}
+		}
+
+		[Fact]
+		public async Task ImageCacheCallsBackForAnEscapedUrlAndRetriesAFailedDownload()
+		{
+			using (var server = new PngServer())
+			{
+				//the callback is found under the url it was asked for, also when the Uri writes it otherwise (%20)
+				var cache = new ImageCache();
+				var loaded = new TaskCompletionSource<Drawable>();
+				Assert.Null(cache.LoadImage(server.Url + "ad%20two.png", image => loaded.TrySetResult(image)));
+				Assert.Equal(64, (await loaded.Task.WaitAsync(TimeSpan.FromSeconds(10))).IntrinsicHeight);
+
+				//a failed download calls nothing back, keeps nothing, and the next call tries again
+				bool called = false;
+				Assert.True(Until(() => cache.LoadImage(server.Url + "missing.png", image => called = true) == null && server.Count("/missing.png") >= 2));
+				Assert.False(called);
+			}
+		}
+
+		[Fact]
+		public void PauseAndResumeReachTheGameAndTheServicesAndDestroyClearsTheHandlers()
+		{
+			var sound = _app.Get<SoundManager>();
+			_app.Activity.PerformResume();
+			int pauses = TalkingDataGA.PauseCount, resumes = TalkingDataGA.ResumeCount;
+			_app.Activity.PerformPause();
+			Assert.True(sound.Backgrounded);
+			Assert.Equal(pauses + 1, TalkingDataGA.PauseCount);
+			_app.Activity.PerformResume();
+			Assert.False(sound.Backgrounded);
+			Assert.Equal(resumes + 1, TalkingDataGA.ResumeCount);
+
+			//OnDestroy clears every service's handlers: keep them to put back for the other tests
+			var fields = typeof(AndroidEvents).GetFields(BindingFlags.NonPublic | BindingFlags.Static);
+			var saved = fields.Select(field => field.GetValue(null)).ToArray();
+			try
+			{
+				_app.Activity.PerformDestroy();
+				Assert.All(fields, field => Assert.Null(field.GetValue(null)));
+				_app.Activity.PerformPause();
+				_app.Activity.PerformResume();
+				Assert.Equal(pauses + 1, TalkingDataGA.PauseCount);
+				Assert.Equal(resumes + 1, TalkingDataGA.ResumeCount);
+			}
+			finally
+			{
+				for (int i = 0; i < fields.Length; i++)
+					fields[i].SetValue(null, saved[i]);
+			}
+		}
+
+		//serves the app's shareimage.png on 127.0.0.1 for any path but those with "missing" (404), and counts the requests
+		private sealed class PngServer : IDisposable
+		{
+			private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+			private readonly List<string> _requests = new List<string>();
+			private readonly byte[] _png = File.ReadAllBytes(ShareImage);
+			public readonly string Url;
+
+			public PngServer()
+			{
+				_listener.Start();
+				Url = "http://127.0.0.1:" + ((IPEndPoint)_listener.LocalEndpoint).Port + "/";
+				Task.Run(Serve);
+			}
+
+			public int Count(string path)
+			{
+				lock (_requests)
+					return _requests.Count(request => request == path);
+			}
+
+			private async Task Serve()
+			{
+				try
+				{
+					while (true)
+					{
+						using (var client = await _listener.AcceptTcpClientAsync())
+						using (var stream = client.GetStream())
+						{
+							var reader = new StreamReader(stream, Encoding.ASCII);
+							string path = reader.ReadLine().Split(' ')[1];
+							while (!string.IsNullOrEmpty(reader.ReadLine()))
+							{
+							}
+							bool found = !path.Contains("missing");
+							stream.Write(Encoding.ASCII.GetBytes((found ? "HTTP/1.1 200 OK" : "HTTP/1.1 404 Not Found") + "\r\nContent-Type: image/png\r\nContent-Length: "
+								+ (found ? _png.Length : 0) + "\r\nConnection: close\r\n\r\n"));
+							if (found)
+								stream.Write(_png);
+							lock (_requests)
+								_requests.Add(path);
+						}
+					}
+				}
+				catch (Exception)
+				{
+					//the listener stopped
+				}
+			}
+
+			public void Dispose()
+			{
+				_listener.Stop();
+			}
+		}
+	}
+}
