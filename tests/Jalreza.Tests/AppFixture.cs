@@ -45,6 +45,16 @@ namespace Jalreza.Tests
 			return new Restore(() => loader.Directory = "Data");
 		}
 
+		//an element loaded and set up, after its first update (which shows frame 0), updates of 0.11 s
+		public ElementComponent Play(string file)
+		{
+			Game.Elapsed = 0.11f;
+			var element = new ElementComponent(Game) { ElementFile = file };
+			element.Setup();
+			element.Update();
+			return element;
+		}
+
 		//draws with the game's SpriteBatch into a render target and returns its pixels
 		public Microsoft.Xna.Framework.Color[] Render(Action draw, int width = 1280, int height = 720)
 		{

@@ -19,15 +19,6 @@ namespace Jalreza.Tests
 
 		private static readonly Color Panel = new Color(24, 40, 110);
 
-		private ElementComponent Play(string file)
-		{
-			_app.Game.Elapsed = 0.11f;
-			var element = new ElementComponent(_app.Game) { ElementFile = file };
-			element.Setup();
-			element.Update();
-			return element;
-		}
-
 		private void Step(ElementComponent element, int updates, float elapsed)
 		{
 			_app.Game.Elapsed = elapsed;
@@ -50,7 +41,7 @@ namespace Jalreza.Tests
 								{ ""$type"": ""ChildElement"", ""ElementFile"": ""Child"", ""Left"": 8, ""Top"": 200, ""Width"": 64, ""Height"": 32 } ] },
 						{ ""Name"": ""Idle"" } ] }"))
 			{
-				var hero = Play("Hero");
+				var hero = _app.Play("Hero");
 
 				var children = hero.StateComponent.Children;
 				Assert.IsType<SpriteComponent>(children[0]);
