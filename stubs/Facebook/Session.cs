@@ -1,6 +1,7 @@
 // Stand-in for the Facebook Android SDK 3.x Session as this project calls it. A session opens only for the account
 // the host or a test puts on the device (Session.DeviceAccount); with none, opening fails. Opening caches a token in
-// this process, so a later new Session starts as CreatedTokenLoaded. Callbacks are called synchronously.
+// this process, so a later new Session starts as CreatedTokenLoaded and opens without the login activity; else
+// opening starts the login activity, whose result (Session.OnActivityResult) opens it. Callbacks are synchronous.
 using System.Collections.Generic;
 using Android.App;
 using Android.Content;
@@ -38,6 +39,10 @@ namespace Com.Facebook
 		private const string UserIdKey = "com.facebook.sdk.Session.userId";
 		private const string UserEmailKey = "com.facebook.sdk.Session.userEmail";
 
+		// The request code of the login activity, and the action of its intent.
+		public const int DefaultAuthorizeActivityCode = 0xface;
+		private const string LoginAction = "com.facebook.LoginActivity";
+
 		private static readonly object _staticLock = new object();
 		private static Session _activeSession;
 		private static bool _tokenCached;
@@ -49,6 +54,7 @@ namespace Com.Facebook
 		private readonly List<IStatusCallback> _callbacks = new List<IStatusCallback>();
 		private SessionState _state;
 		private IGraphUser _user;
+		private bool _loginPending;
 
 		public Session(Context context)
 		{
@@ -209,12 +215,31 @@ namespace Com.Facebook
 				AddCallback(request.Callback);
 			}
 
+			bool fromToken = State == SessionState.CreatedTokenLoaded;
+
 			SetState(SessionState.Opening, null);
 
-			IGraphUser account = DeviceAccount;
-			if (account == null)
+			// A cached token opens at once; else the login activity is started and its result opens the session.
+			if (!fromToken)
 			{
-				SetState(SessionState.ClosedLoginFailed, new Java.Lang.Exception(NoAccountMessage));
+				lock (_lock)
+				{
+					_loginPending = true;
+				}
+
+				request.Activity.StartActivityForResult(new Intent(LoginAction), DefaultAuthorizeActivityCode);
+				return;
+			}
+
+			FinishOpen(true);
+		}
+
+		private void FinishOpen(bool answered)
+		{
+			IGraphUser account = DeviceAccount;
+			if (!answered || account == null)
+			{
+				SetState(SessionState.ClosedLoginFailed, new Java.Lang.Exception(answered ? NoAccountMessage : "Log in attempt aborted."));
 				return;
 			}
 
@@ -241,9 +266,20 @@ namespace Com.Facebook
 			Close();
 		}
 
-		// The login activity's answer is part of OpenForRead here: nothing is left to handle.
+		// The login activity's answer (the host or a test gives it): Ok logs in with the device's account.
 		public bool OnActivityResult(Activity currentActivity, int requestCode, int resultCode, Intent data)
 		{
+			lock (_lock)
+			{
+				if (!_loginPending || requestCode != DefaultAuthorizeActivityCode || _state != SessionState.Opening)
+				{
+					return false;
+				}
+
+				_loginPending = false;
+			}
+
+			FinishOpen(resultCode == (int)Result.Ok);
 			return true;
 		}
 
@@ -284,7 +320,10 @@ namespace Com.Facebook
 		{
 			public OpenRequest(Activity activity)
 			{
+				Activity = activity;
 			}
+
+			public Activity Activity { get; private set; }
 
 			public IList<string> Permissions { get; private set; }
 

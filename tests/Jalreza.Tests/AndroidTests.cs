@@ -61,7 +61,7 @@ namespace Jalreza.Tests
 		}
 
 		[Fact]
-		public async Task SavedDataWritesReadsSurvivesANewLaunchDeletesAndOpensUrls()
+		public void SavedDataWritesReadsSurvivesANewLaunchDeletesAndOpensUrls()
 		{
 			var files = _app.Get<FileService>();
 			Write(files, "android-tests-slot", "level=7 <&> é\n");
@@ -78,7 +78,7 @@ namespace Jalreza.Tests
 				Microsoft.Xna.Framework.Game.Activity = _app.Activity;
 			}
 
-			await files.Delete("android-tests-slot");
+			files.Delete("android-tests-slot").Wait();
 			var error = Assert.Throws<Exception>(() => Read(files, "android-tests-slot"));
 			Assert.Equal("Failed to load android-tests-slot does not exist!", error.Message);
 
@@ -102,12 +102,12 @@ namespace Jalreza.Tests
 		}
 
 		[Fact]
-		public async Task SavedDataDeleteRemovesOnlyItsOwnSaveAndAFailedWriteKeepsTheOldValue()
+		public void SavedDataDeleteRemovesOnlyItsOwnSaveAndAFailedWriteKeepsTheOldValue()
 		{
 			var files = _app.Get<FileService>();
 			Write(files, "android-tests-a", "one");
 			Write(files, "android-tests-b", "two");
-			await files.Delete("android-tests-a");
+			files.Delete("android-tests-a").Wait();
 			Assert.Equal("two", Read(files, "android-tests-b"));
 
 			Assert.Throws<IOException>(() => files.Write("android-tests-b", s =>
@@ -116,7 +116,7 @@ namespace Jalreza.Tests
 				throw new IOException("disk full");
 			}).GetAwaiter().GetResult());
 			Assert.Equal("two", Read(files, "android-tests-b"));
-			await files.Delete("android-tests-b");
+			files.Delete("android-tests-b").Wait();
 		}
 
 		[Fact]
@@ -258,14 +258,14 @@ namespace Jalreza.Tests
 		}
 
 		[Fact]
-		public async Task ImageCacheDownloadsOnceCallsBackAndThenServesFromTheCache()
+		public void ImageCacheDownloadsOnceCallsBackAndThenServesFromTheCache()
 		{
 			using (var server = new PngServer())
 			{
 				var cache = new ImageCache();
 				var loaded = new TaskCompletionSource<Drawable>();
 				Assert.Null(cache.LoadImage(server.Url + "ad.png", image => loaded.TrySetResult(image)));
-				var image = await loaded.Task.WaitAsync(TimeSpan.FromSeconds(10));
+				var image = loaded.Task.WaitAsync(TimeSpan.FromSeconds(10)).Result;
 				Assert.Equal(64, image.IntrinsicWidth);
 
 				Assert.Same(image, cache.LoadImage(server.Url + "ad.png", null));
@@ -274,7 +274,7 @@ namespace Jalreza.Tests
 		}
 
 		[Fact]
-		public async Task ImageCacheCallsBackForAnEscapedUrlAndRetriesAFailedDownload()
+		public void ImageCacheCallsBackForAnEscapedUrlAndRetriesAFailedDownload()
 		{
 			using (var server = new PngServer())
 			{
@@ -282,7 +282,7 @@ namespace Jalreza.Tests
 				var cache = new ImageCache();
 				var loaded = new TaskCompletionSource<Drawable>();
 				Assert.Null(cache.LoadImage(server.Url + "ad%20two.png", image => loaded.TrySetResult(image)));
-				Assert.Equal(64, (await loaded.Task.WaitAsync(TimeSpan.FromSeconds(10))).IntrinsicHeight);
+				Assert.Equal(64, loaded.Task.WaitAsync(TimeSpan.FromSeconds(10)).Result.IntrinsicHeight);
 
 				//a failed download calls nothing back, keeps nothing, and the next call tries again
 				bool called = false;

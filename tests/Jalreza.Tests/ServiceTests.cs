@@ -1,0 +1,460 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using AdNetwork;
+using Android.App;
+using Android.Content;
+using Android.Views;
+using Android.Widget;
+using BattlePillars.Droid;
+using Com.Facebook;
+using Com.Facebook.Model;
+using FuelAndFury;
+using GoogleAnalyticsTracking;
+using Jalreza.XNA;
+using TalkingGame;
+using Tapjoy;
+using Xunit;
+using Xna = Microsoft.Xna.Framework;
+
+namespace Jalreza.Tests
+{
+	[Collection("App")]
+	public class ServiceTests
+	{
+		private static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
+		private readonly AppFixture _app;
+
+		public ServiceTests(AppFixture app)
+		{
+			_app = app;
+		}
+
+		private const string AdsXml = @"<ads>
+	<app id=""fuel"" platform=""1""><ad type=""1"" enabled=""true"" adnetwork=""false"" url=""ios""/></app>
+	<app id=""fuel"" platform=""0"">
+		<ad type=""1"" enabled=""false"" adnetwork=""false"" url=""off""/>
+		<ad type=""1"" enabled=""true"" adnetwork=""false"" url=""banner"" tablet_url=""banner-tablet""><image id=""wide"" path=""w.png""/><image id=""tall"" path=""t.png""/></ad>
+		<ad type=""2"" enabled=""true"" adnetwork=""false"" url=""house""/>
+		<ad type=""2"" enabled=""true"" adnetwork=""true"" url=""network""/>
+		<ad type=""4"" enabled=""true"" adnetwork=""false"" url=""rewarded""/>
+		<ad type=""4"" enabled=""true"" adnetwork=""true"" url=""network-video""/>
+	</app>
+</ads>";
+
+		[Fact]
+		public void AnalyticsReachesTheTrackerAndTalkingData()
+		{
+			var analytics = (AndroidGoogleAnalyticsService)_app.Get<GoogleAnalyticsService>();
+			var tracker = GoogleAnalytics.GetInstance(Xna.Game.Activity).GetTracker(FuelAndFuryGame.AnalyticsId);
+			Assert.Equal("Fuel and Fury", tracker.AppName);
+			Assert.Contains(TDGAAccount.Accounts, a => a.AccountId == TalkingDataGA.GetDeviceId(Xna.Game.Activity) && a.Type == TDGAAccount.AccountType.Anonymous);
+			int resumes = TalkingDataGA.ResumeCount, pauses = TalkingDataGA.PauseCount;
+			AndroidEvents.InvokeOnResume();
+			AndroidEvents.InvokeOnPause();
+			Assert.Equal(resumes + 1, TalkingDataGA.ResumeCount);
+			Assert.Equal(pauses + 1, TalkingDataGA.PauseCount);
+
+			using (Emptied(tracker.Views, tracker.Events, tracker.Transactions, TalkingDataGA.Events, TDGAVirtualCurrency.ChargeRequests, TDGAVirtualCurrency.ChargeSuccesses,
+				TDGAVirtualCurrency.Rewards, TDGAItem.Purchases, TDGAItem.Uses, TDGAMission.Begun, TDGAMission.Completed, TDGAMission.Failed))
+			{
+				analytics.TrackScreen("garage");
+				analytics.TrackEvent("ui", "tap", "play", 3);
+				analytics.RewardCurrency(50, "daily");
+				analytics.PurchaseItem("nitro", 2, 40);
+				analytics.UseItem("nitro", 1);
+				analytics.LevelStarted("desert");
+				analytics.LevelCompleted("desert");
+				analytics.LevelFailed("canyon", "crash");
+				Assert.Equal(new[] { "garage" }, tracker.Views);
+				Assert.Equal(("ui", "tap", "play", (long?)3), tracker.Events.Single());
+				Assert.Equal(new[] { "screen_garage", "ui_tap_play" }, TalkingDataGA.Events);
+				Assert.Equal((50.0, "daily"), TDGAVirtualCurrency.Rewards.Single());
+				Assert.Equal(("nitro", 2, 40.0), TDGAItem.Purchases.Single());
+				Assert.Equal(("nitro", 1), TDGAItem.Uses.Single());
+				Assert.Equal(new[] { "desert" }, TDGAMission.Begun);
+				Assert.Equal(new[] { "desert" }, TDGAMission.Completed);
+				Assert.Equal(("canyon", "crash"), TDGAMission.Failed.Single());
+
+				analytics.AvailablePurchases = new Dictionary<string, Purchase> { { "coins", new Purchase { Id = "coins", PriceUSD = 0.99f, CurrencyCount = 500 } } };
+				try
+				{
+					analytics.StartPurchase("coins", "t1");
+					analytics.StartPurchase("gems", "t2");
+					analytics.CompletePurchase("coins", "t1");
+					analytics.CompletePurchase("gems", "t2");
+				}
+				finally
+				{
+					analytics.AvailablePurchases = null;
+				}
+
+				Assert.Equal(("t1", "coins", (double)0.99f, "USD", 500.0, "IAP"), TDGAVirtualCurrency.ChargeRequests.Single());
+				Assert.Equal(new[] { "t1" }, TDGAVirtualCurrency.ChargeSuccesses);
+				var transaction = tracker.Transactions.Single();
+				Assert.Equal(("t1", 990000L, "USD"), (transaction.TransactionId, transaction.TotalCostInMicros, transaction.CurrencyCode));
+				var item = transaction.Items.Single();
+				Assert.Equal(("coins", 990000L, 1L), (item.Sku, item.PriceInMicros, item.Quantity));
+			}
+		}
+
+		[Fact]
+		public void FacebookLogsInRestoresLogsOutFailsWithoutAccountAndOpensTheFanPage()
+		{
+			var facebook = (AndroidFacebookService)_app.Get<FacebookService>();
+			var prefs = Application.Context.GetSharedPreferences("FacebookSettings", FileCreationMode.Private);
+			using (KeepFacebook(facebook))
+			{
+				Session.DeviceAccount = new GraphUser("42", "ann@example.com");
+				Done(LogIn(facebook));
+				Assert.Equal(("42", "ann@example.com"), (facebook.UserId, facebook.Email));
+				Assert.Equal(("42", "ann@example.com"), (prefs.GetString("UserId", null), prefs.GetString("Email", null)));
+
+				//a new activity: its service reads them back in OnCreate
+				using (KeepEvents(true))
+				{
+					var next = new AndroidFacebookService(_app.Game);
+					AndroidEvents.InvokeOnCreate(null);
+					Assert.Equal(("42", "ann@example.com"), (next.UserId, next.Email));
+				}
+
+				Done(facebook.Logout());
+				Assert.Equal((null, null), (facebook.UserId, facebook.Email));
+				Assert.Equal(("", ""), (prefs.GetString("UserId", null), prefs.GetString("Email", null)));
+				Assert.Equal(SessionState.Closed, Session.ActiveSession.State);
+
+				Session.DeviceAccount = null;
+				var error = Fault(LogIn(facebook));
+				Assert.Equal(Session.NoAccountMessage, error.Message);
+				Assert.Equal((null, null), (facebook.UserId, facebook.Email));
+				Assert.Equal("", prefs.GetString("UserId", null));
+
+				var friends = Done(facebook.GetFacebookFriends());
+				Assert.Equal(new[] { "chucknorris", "bobloblaw" }, friends.Select(f => f.Id));
+				using (Emptied(Xna.Game.Activity.StartedIntents))
+				{
+					facebook.FanPageName = "fuelandfury";
+					facebook.OpenFanPage();
+					var intent = Xna.Game.Activity.StartedIntents.Single();
+					Assert.Equal((Intent.ActionView, "http://www.facebook.com/fuelandfury"), (intent.Action, intent.Data.ToString()));
+				}
+			}
+		}
+
+		[Fact]
+		public void FacebookReopensACachedSessionForTheUserAndAMeRequestErrorClearsIt()
+		{
+			var facebook = (AndroidFacebookService)_app.Get<FacebookService>();
+			var prefs = Application.Context.GetSharedPreferences("FacebookSettings", FileCreationMode.Private);
+			using (KeepFacebook(facebook))
+			{
+				Session.DeviceAccount = new GraphUser("7", null);
+				Done(LogIn(facebook));
+
+				//a new process: the token is cached but there is no session, and the stored user is gone
+				Session.ActiveSession = null;
+				prefs.Edit().PutString("UserId", "").PutString("Email", "").Commit();
+				using (KeepEvents(true))
+				{
+					var next = new AndroidFacebookService(_app.Game);
+					AndroidEvents.InvokeOnCreate(null);
+					Assert.True(Session.ActiveSession.IsOpened);
+					Assert.Equal(("7", ""), (next.UserId, next.Email));
+					Assert.Equal("7", prefs.GetString("UserId", null));
+
+					Request.ExecuteMeRequestAsync(new Session(Xna.Game.Activity), next);
+					Assert.Equal((null, null), (next.UserId, next.Email));
+					Assert.Equal(("", ""), (prefs.GetString("UserId", null), prefs.GetString("Email", null)));
+				}
+			}
+		}
+
+		[Fact]
+		public void TapjoyConnectsSpendsRewardsShowsTheDialogLowersMusicAndShutsDown()
+		{
+			var tapjoy = _app.Get<TapjoyService>();
+			var sound = _app.Get<SoundManager>();
+			var connection = TapjoyConnect.TapjoyConnectInstance;
+			Assert.Equal((FuelAndFuryGame.TapjoyId, FuelAndFuryGame.TapjoyKey), (connection.AppId, connection.SecretKey));
+			var earned = new List<int>();
+			EventHandler<TapjoyEventArgs> onEarned = (s, e) => earned.Add(e.Amount);
+			tapjoy.CurrencyEarned += onEarned;
+			float volume = sound.MusicVolume;
+			int offers = TapjoyConnect.OffersShown, shutdowns = TapjoyConnect.ShutDownEventsSent;
+			try
+			{
+				TapjoyConnect.AwardTapPoints(30);
+				AndroidEvents.InvokeOnResume();
+				Assert.Equal(new[] { 30 }, earned);
+				Assert.Equal(0, TapjoyConnect.Balance);
+				var dialog = AlertDialog.LastCreated;
+				Assert.Equal((true, "You earned 30 coins!"), (dialog.IsShowing, dialog.Title));
+
+				TapjoyConnect.AwardTapPoints(5);
+				AndroidEvents.InvokeOnResume();
+				Assert.Same(dialog, AlertDialog.LastCreated);
+				Assert.Equal((true, "You earned 5 coins!"), (dialog.IsShowing, dialog.Title));
+				dialog.ClickNeutralButton();
+				Assert.False(dialog.IsShowing);
+
+				tapjoy.OpenOfferwall();
+				Assert.Equal((0f, offers + 1), (sound.MusicVolume, TapjoyConnect.OffersShown));
+				AndroidEvents.InvokeOnResume();
+				Assert.Equal(sound.DefaultMusicVolume, sound.MusicVolume);
+				//that resume found no points: nothing raised, no dialog
+				Assert.Equal(new[] { 30, 5 }, earned);
+				Assert.False(dialog.IsShowing);
+
+				using (KeepEvents(false))
+					AndroidEvents.InvokeOnDestroy();
+				Assert.Equal(shutdowns + 1, TapjoyConnect.ShutDownEventsSent);
+			}
+			finally
+			{
+				tapjoy.CurrencyEarned -= onEarned;
+				sound.SetMusicVolume(volume);
+			}
+		}
+
+		[Fact]
+		public void TapjoyRaisesNothingWhenTheSpendFailsOrItIsNotConnected()
+		{
+			var tapjoy = (Jalreza.Tapjoy.AndroidTapjoyService)_app.Get<TapjoyService>();
+			var sound = _app.Get<SoundManager>();
+			var earned = new List<int>();
+			EventHandler<TapjoyEventArgs> onEarned = (s, e) => earned.Add(e.Amount);
+			tapjoy.CurrencyEarned += onEarned;
+			float volume = sound.MusicVolume;
+			try
+			{
+				//the server reports more than the account can spend: the spend fails, and the next check still works
+				TapjoyConnect.AwardTapPoints(10);
+				tapjoy.GetUpdatePoints("coins", 50);
+				Assert.Empty(earned);
+				Assert.Equal(10, TapjoyConnect.Balance);
+				tapjoy.CheckForCurrency();
+				Assert.Equal(new[] { 10 }, earned);
+				AlertDialog.LastCreated.ClickNeutralButton();
+
+				//not connected: no check, no offerwall, no music change, no shutdown event
+				TapjoyConnect.Reset();
+				TapjoyConnect.AwardTapPoints(10);
+				tapjoy.CheckForCurrency();
+				tapjoy.OpenOfferwall();
+				tapjoy.Dispose();
+				Assert.Equal(new[] { 10 }, earned);
+				Assert.Equal((10, 0, 0), (TapjoyConnect.Balance, TapjoyConnect.OffersShown, TapjoyConnect.ShutDownEventsSent));
+				Assert.Equal(volume, sound.MusicVolume);
+			}
+			finally
+			{
+				tapjoy.CurrencyEarned -= onEarned;
+				sound.SetMusicVolume(volume);
+				TapjoyConnect.Reset();
+				tapjoy.Start();
+			}
+		}
+
+		[Fact]
+		public void AdsArePickedFromTheServerAndCachedAndTheAdServiceShowsThem()
+		{
+			using (var server = new AdServer(AdsXml))
+			{
+				var sizes = new List<int>();
+				var client = new AdClient(Xna.Game.Activity) { Url = server.Url, Random = n => { sizes.Add(n); return n - 1; } };
+				var banner = Done(client.GetAd("fuel", AdType.Banner));
+				Assert.Equal("banner", banner.Url);
+				Assert.Equal("network", Done(client.GetAd("fuel", AdType.Fullscreen)).Url);
+				Assert.Equal(new[] { 2 }, sizes);
+				Assert.Equal("house", Done(client.GetAd("fuel", AdType.Fullscreen, true)).Url);
+				Assert.Null(Done(client.GetAd("other", AdType.Banner)));
+				client.Platform = Platform.iOS;
+				Assert.Equal("ios", Done(client.GetAd("fuel", AdType.Banner)).Url);
+				Assert.Equal(1, server.Requests);
+
+				Assert.Equal(("banner-tablet", "banner"), (banner.GetUrl(true), banner.GetUrl(false)));
+				Assert.Equal(("t.png", "w.png"), (banner.GetImageById("tall").Path, banner.GetImageById("none").Path));
+			}
+
+			var ads = (AndroidAdService)_app.Get<AdService>();
+			var provider = (AdNetworkProvider)AppFixture.Field(ads, "_adProvider");
+			var views = Xna.Game.Activity.Window.ContentViews;
+			var rewarded = ads.AdRewarded;
+			var answers = new List<bool>();
+			ads.AdRewarded = answers.Add;
+			try
+			{
+				using (Emptied(views))
+				{
+					ads.ShowBanner(AdPlacement.Top);
+					Assert.Same(provider.View, views.Single());
+					Assert.Equal(GravityFlags.Top | GravityFlags.CenterHorizontal, ((FrameLayout.LayoutParams)views[0].LayoutParameters).Gravity);
+					ads.Hide();
+					Assert.Empty(views);
+					ads.ShowBanner(AdPlacement.Bottom);
+					Assert.Equal(GravityFlags.Bottom | GravityFlags.CenterHorizontal, ((FrameLayout.LayoutParams)views.Single().LayoutParameters).Gravity);
+					ads.Hide();
+					Assert.Empty(views);
+				}
+
+				int shown = provider.FullscreenShown;
+				ads.ShowFullscreen();
+				Assert.Equal(shown + 1, provider.FullscreenShown);
+				provider.VideoWatched = true;
+				ads.ShowRewardAd();
+				ads.ShowRewardAd();
+				Assert.Equal(new[] { true, false }, answers);
+			}
+			finally
+			{
+				ads.AdRewarded = rewarded;
+			}
+		}
+
+		[Fact]
+		public void AdClientAsksAgainAfterAFailedFetchAndKeepsHouseAdsOfEveryRequestedType()
+		{
+			using (var server = new AdServer(null, AdsXml))
+			{
+				var sizes = new List<int>();
+				var client = new AdClient(Xna.Game.Activity) { Url = server.Url, Random = n => { sizes.Add(n); return n - 1; } };
+				Assert.IsType<WebException>(Fault(client.GetAd("fuel", AdType.Banner)));
+				var ad = Done(client.GetAd("fuel", AdType.Fullscreen | AdType.Rewarded, true));
+				Assert.Equal(2, server.Requests);
+				//house fullscreen and house rewarded; neither network ad, nor the banner
+				Assert.Equal(new[] { 2 }, sizes);
+				Assert.Equal("rewarded", ad.Url);
+			}
+		}
+
+		//tests run on the game's thread: wait there for the services' tasks (an await would go on on another thread)
+		private static T Done<T>(Task<T> task)
+		{
+			Done((Task)task);
+			return task.Result;
+		}
+
+		private static void Done(Task task)
+		{
+			Assert.True(task.Wait(Wait));
+		}
+
+		private static Exception Fault(Task task)
+		{
+			return Assert.Throws<AggregateException>(() => task.Wait(Wait)).GetBaseException();
+		}
+
+		//empties the lists until disposed, then puts their items back
+		private static IDisposable Emptied(params IList[] lists)
+		{
+			var saved = lists.Select(l => l.Cast<object>().ToArray()).ToArray();
+			foreach (var list in lists)
+				list.Clear();
+			return new Undo(() =>
+			{
+				for (int i = 0; i < lists.Length; i++)
+				{
+					lists[i].Clear();
+					foreach (var item in saved[i])
+						lists[i].Add(item);
+				}
+			});
+		}
+
+		//keeps AndroidEvents' handlers (and, with clear, starts with none) and puts them back when disposed
+		private static IDisposable KeepEvents(bool clear)
+		{
+			var fields = typeof(AndroidEvents).GetFields(BindingFlags.NonPublic | BindingFlags.Static);
+			var values = fields.Select(f => f.GetValue(null)).ToArray();
+			if (clear)
+				foreach (var field in fields)
+					field.SetValue(null, null);
+			return new Undo(() =>
+			{
+				for (int i = 0; i < fields.Length; i++)
+					fields[i].SetValue(null, values[i]);
+			});
+		}
+
+		//Login starts Facebook's login activity; Android then gives the activity its result
+		private Task LogIn(FacebookService facebook)
+		{
+			var login = facebook.Login();
+			_app.Activity.DispatchActivityResult(Session.DefaultAuthorizeActivityCode, Result.Ok, null);
+			return login;
+		}
+
+		//a device with no account and a new session; afterwards the app's session, user and preferences as they were
+		private static IDisposable KeepFacebook(AndroidFacebookService facebook)
+		{
+			var session = Session.ActiveSession;
+			var user = (facebook.UserId, facebook.Email, facebook.FanPageName);
+			var prefs = Application.Context.GetSharedPreferences("FacebookSettings", FileCreationMode.Private);
+			var stored = (prefs.GetString("UserId", null), prefs.GetString("Email", null));
+			Session.Reset();
+			Session.ActiveSession = new Session(Xna.Game.Activity);
+			return new Undo(() =>
+			{
+				Session.Reset();
+				Session.ActiveSession = session;
+				(facebook.UserId, facebook.Email, facebook.FanPageName) = user;
+				prefs.Edit().PutString("UserId", stored.Item1).PutString("Email", stored.Item2).Commit();
+			});
+		}
+
+		private class Undo : IDisposable
+		{
+			private readonly Action _action;
+			public Undo(Action action) { _action = action; }
+			public void Dispose() { _action(); }
+		}
+
+		//an ad server on 127.0.0.1: answers each request with the next body (null: status 500), the last one from then on
+		private sealed class AdServer : IDisposable
+		{
+			private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+			public int Requests;
+
+			public AdServer(params string[] bodies)
+			{
+				_listener.Start();
+				Url = "http://127.0.0.1:" + ((IPEndPoint)_listener.LocalEndpoint).Port + "/ads.xml";
+				Task.Run(async () =>
+				{
+					while (true)
+					{
+						using (var client = await _listener.AcceptTcpClientAsync())
+						using (var stream = client.GetStream())
+						{
+							var reader = new StreamReader(stream);
+							while (!string.IsNullOrEmpty(await reader.ReadLineAsync()))
+							{
+							}
+
+							var body = bodies[Math.Min(Interlocked.Increment(ref Requests), bodies.Length) - 1];
+							var bytes = Encoding.UTF8.GetBytes(body ?? "");
+							var head = string.Format("HTTP/1.1 {0}\r\nContent-Type: text/xml\r\nContent-Length: {1}\r\nConnection: close\r\n\r\n", body == null ? "500 Error" : "200 OK", bytes.Length);
+							await stream.WriteAsync(Encoding.ASCII.GetBytes(head));
+							await stream.WriteAsync(bytes);
+						}
+					}
+				});
+			}
+
+			public string Url { get; private set; }
+
+			public void Dispose()
+			{
+				_listener.Stop();
+			}
+		}
+	}
+}
