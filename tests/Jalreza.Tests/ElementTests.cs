@@ -75,5 +75,28 @@ namespace Jalreza.Tests
 				Assert.True(sounds.ContainsKey("click"));
 			}
 		}
+
+		[Fact]
+		public void ChildrenTakeTheirElementsAlphaAndColourPremultiplied()
+		{
+			using (_app.Elements("Tinted", @"{ ""Alpha"": 128, ""Width"": 100, ""Height"": 100, ""States"": [ { ""Name"": ""A"", ""Children"": [
+				{ ""$type"": ""Sprite"", ""Texture"": ""panel"", ""Width"": 10, ""Height"": 10 },
+				{ ""$type"": ""Sprite"", ""Texture"": ""panel"", ""Left"": 20, ""Width"": 10, ""Height"": 10, ""Alpha"": 128 } ] } ] }"))
+			{
+				var tinted = _app.Play("Tinted");
+				tinted.Color = new Color(128, 128, 128);
+				tinted.Update();
+				var pixels = _app.Render(() => tinted.Draw());
+				//white tinted by the element's grey: 128; alpha 255 and 128 times the element's 128 / 255: 128 and 64;
+				//premultiplied: 128 * 128 / 255 = 64 and 128 * 64 / 255 = 32; times the panel's (24, 40, 110)
+				AssertNear(new Color(6, 10, 28, 128), pixels[5 * 1280 + 5]);
+				AssertNear(new Color(3, 5, 14, 64), pixels[5 * 1280 + 25]);
+			}
+		}
+
+		private static void AssertNear(Color expected, Color actual)
+		{
+			Assert.True(new[] { expected.R - actual.R, expected.G - actual.G, expected.B - actual.B, expected.A - actual.A }.All(d => d * d <= 1), expected + " ~ " + actual);
+		}
 	}
 }
