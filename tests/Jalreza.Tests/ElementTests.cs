@@ -58,6 +58,7 @@ namespace Jalreza.Tests
 				Assert.Equal(Color.Transparent, pixels[59 * 1280 + 431]);
 				Assert.Equal(Color.Transparent, pixels[61 * 1280 + 300]);
 
+				_app.Get<SoundManager>().DisposeSounds();
 				//10 frames a second: each update of 0.11 s shows the next frame; frame 0 was shown on the first update
 				Step(hero, 2, 0.11f);
 				Assert.Equal(3, hero.StateComponent.CurrentFrame);
