@@ -110,19 +110,9 @@ namespace Android.App
 			OnDestroy();
 		}
 
-		public void PerformSaveInstanceState(Bundle outState)
-		{
-			OnSaveInstanceState(outState);
-		}
-
 		public void DispatchActivityResult(int requestCode, Result resultCode, Intent data)
 		{
 			OnActivityResult(requestCode, resultCode, data);
-		}
-
-		public void PerformNewIntent(Intent intent)
-		{
-			OnNewIntent(intent);
 		}
 	}
 
@@ -190,19 +180,13 @@ namespace Android.App
 
 		private readonly IDialogInterfaceOnClickListener _neutralListener;
 
-		private AlertDialog(Context context, int theme, bool cancelable, int neutralTextId, IDialogInterfaceOnClickListener neutralListener) : base(context, theme)
+		private AlertDialog(Context context, int theme, IDialogInterfaceOnClickListener neutralListener) : base(context, theme)
 		{
-			Cancelable = cancelable;
-			NeutralTextId = neutralTextId;
 			_neutralListener = neutralListener;
 		}
 
 		// The last dialog a Builder created, for a test to read and click.
 		public static AlertDialog LastCreated { get; private set; }
-
-		public bool Cancelable { get; private set; }
-
-		public int NeutralTextId { get; private set; }
 
 		// What a tap on the neutral button does on Android: the listener is called, then the dialog closes.
 		public void ClickNeutralButton()
@@ -219,8 +203,6 @@ namespace Android.App
 		{
 			private readonly Context _context;
 			private readonly int _theme;
-			private bool _cancelable = true;
-			private int _neutralTextId;
 			private IDialogInterfaceOnClickListener _neutralListener;
 
 			public Builder(Context context, int theme)
@@ -231,20 +213,18 @@ namespace Android.App
 
 			public Builder SetCancelable(bool cancelable)
 			{
-				_cancelable = cancelable;
 				return this;
 			}
 
 			public Builder SetNeutralButton(int textId, IDialogInterfaceOnClickListener listener)
 			{
-				_neutralTextId = textId;
 				_neutralListener = listener;
 				return this;
 			}
 
 			public AlertDialog Create()
 			{
-				AlertDialog dialog = new AlertDialog(_context, _theme, _cancelable, _neutralTextId, _neutralListener);
+				AlertDialog dialog = new AlertDialog(_context, _theme, _neutralListener);
 				LastCreated = dialog;
 				return dialog;
 			}

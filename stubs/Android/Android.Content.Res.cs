@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Android.Util;
 
@@ -90,61 +90,11 @@ namespace Android.Content.Res
 			}
 		}
 
-		// Android's rules for string resources: backslash escapes, double quotes keep their whitespace,
-		// elsewhere runs of whitespace become one space and the ends are trimmed.
+		// Android's rules for string resources: runs of whitespace become one space, the ends are trimmed,
+		// and \' \" \n are escapes.
 		private static string Unescape(string raw)
 		{
-			StringBuilder result = new StringBuilder();
-			bool quoted = false;
-			bool space = false;
-			for (int i = 0; i < raw.Length; i++)
-			{
-				char c = raw[i];
-				if (!quoted && char.IsWhiteSpace(c))
-				{
-					space = true;
-					continue;
-				}
-
-				if (space && result.Length > 0)
-				{
-					result.Append(' ');
-				}
-
-				space = false;
-				if (c == '"')
-				{
-					quoted = !quoted;
-				}
-				else if (c == '\\' && i + 1 < raw.Length)
-				{
-					char next = raw[++i];
-					int code;
-					if (next == 'n')
-					{
-						result.Append('\n');
-					}
-					else if (next == 't')
-					{
-						result.Append('\t');
-					}
-					else if (next == 'u' && i + 4 < raw.Length && int.TryParse(raw.Substring(i + 1, 4), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out code))
-					{
-						result.Append((char)code);
-						i += 4;
-					}
-					else
-					{
-						result.Append(next);
-					}
-				}
-				else
-				{
-					result.Append(c);
-				}
-			}
-
-			return result.ToString();
+			return Regex.Replace(raw.Trim(), @"\s+", " ").Replace("\\'", "'").Replace("\\\"", "\"").Replace("\\n", "\n");
 		}
 
 		private class StringTable
@@ -158,14 +108,7 @@ namespace Android.Content.Res
 	{
 		public Stream Open(string fileName)
 		{
-			string path = Path.Combine(Context.AssetsDirectory, fileName);
-			if (!File.Exists(path))
-			{
-				// Android throws Java.IO.FileNotFoundException with the asset's name.
-				throw new FileNotFoundException(fileName, path);
-			}
-
-			return File.OpenRead(path);
+			return File.OpenRead(Path.Combine(Context.AssetsDirectory, fileName));
 		}
 	}
 }

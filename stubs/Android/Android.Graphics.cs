@@ -45,11 +45,6 @@ namespace Android.Graphics.Drawables
 		// when the data cannot be decoded.
 		public static Drawable CreateFromStream(Stream stream, string srcName)
 		{
-			if (stream == null)
-			{
-				return null;
-			}
-
 			byte[] header = new byte[24];
 			if (stream.ReadAtLeast(header, header.Length, false) < header.Length)
 			{
@@ -71,11 +66,6 @@ namespace Android.Graphics.Drawables
 
 			int width = BinaryPrimitives.ReadInt32BigEndian(new System.ReadOnlySpan<byte>(header, 16, 4));
 			int height = BinaryPrimitives.ReadInt32BigEndian(new System.ReadOnlySpan<byte>(header, 20, 4));
-			if (width <= 0 || height <= 0)
-			{
-				return null;
-			}
-
 			return new Drawable(width, height);
 		}
 	}

@@ -27,11 +27,6 @@ namespace Com.Facebook.Model
 
 		public Java.Lang.Object GetProperty(string propertyName)
 		{
-			if (propertyName == "id")
-			{
-				return new Java.Lang.String(_id);
-			}
-
 			if (propertyName == "email" && _email != null)
 			{
 				return new Java.Lang.String(_email);

@@ -325,29 +325,20 @@ namespace Com.Facebook
 
 			public Activity Activity { get; private set; }
 
-			public IList<string> Permissions { get; private set; }
-
-			public SessionDefaultAudience DefaultAudience { get; private set; }
-
-			public SessionLoginBehavior LoginBehavior { get; private set; }
-
 			public IStatusCallback Callback { get; private set; }
 
 			public OpenRequest SetPermissions(IList<string> permissions)
 			{
-				Permissions = permissions;
 				return this;
 			}
 
 			public OpenRequest SetDefaultAudience(SessionDefaultAudience defaultAudience)
 			{
-				DefaultAudience = defaultAudience;
 				return this;
 			}
 
 			public OpenRequest SetLoginBehavior(SessionLoginBehavior loginBehavior)
 			{
-				LoginBehavior = loginBehavior;
 				return this;
 			}
 

@@ -11,10 +11,6 @@ namespace GoogleAnalyticsTracking
 
 		private readonly Dictionary<string, Tracker> _trackers = new Dictionary<string, Tracker>();
 
-		private GoogleAnalytics()
-		{
-		}
-
 		public static GoogleAnalytics GetInstance(Context context)
 		{
 			return _instance;
@@ -23,54 +19,24 @@ namespace GoogleAnalyticsTracking
 		// One tracker per tracking id, as in the SDK.
 		public Tracker GetTracker(string trackingId)
 		{
-			lock (_trackers)
+			Tracker tracker;
+			if (!_trackers.TryGetValue(trackingId, out tracker))
 			{
-				Tracker tracker;
-				if (!_trackers.TryGetValue(trackingId, out tracker))
-				{
-					tracker = new Tracker(trackingId);
-					_trackers[trackingId] = tracker;
-				}
-
-				return tracker;
+				tracker = _trackers[trackingId] = new Tracker();
 			}
+
+			return tracker;
 		}
 	}
 
 	public class Tracker
 	{
-		private readonly string _trackingId;
-		private readonly List<string> _views = new List<string>();
-		private readonly List<(string Category, string Action, string Label, long? Value)> _events = new List<(string Category, string Action, string Label, long? Value)>();
-		private readonly List<Transaction> _transactions = new List<Transaction>();
-
-		internal Tracker(string trackingId)
-		{
-			_trackingId = trackingId;
-		}
-
-		public string TrackingId
-		{
-			get { return _trackingId; }
-		}
+		// The hits sent, in order; a test may read and clear them.
+		public readonly List<string> Views = new List<string>();
+		public readonly List<(string Category, string Action, string Label, long Value)> Events = new List<(string Category, string Action, string Label, long Value)>();
+		public readonly List<Transaction> Transactions = new List<Transaction>();
 
 		public string AppName { get; private set; }
-
-		// The hits sent, in order; a test may read and clear them.
-		public List<string> Views
-		{
-			get { return _views; }
-		}
-
-		public List<(string Category, string Action, string Label, long? Value)> Events
-		{
-			get { return _events; }
-		}
-
-		public List<Transaction> Transactions
-		{
-			get { return _transactions; }
-		}
 
 		public void SetAppName(string appName)
 		{
@@ -79,156 +45,105 @@ namespace GoogleAnalyticsTracking
 
 		public void SendView(string appScreen)
 		{
-			lock (_views)
-			{
-				_views.Add(appScreen);
-			}
+			Views.Add(appScreen);
 		}
 
 		public void SendEvent(string category, string action, string label, Java.Lang.Long value)
 		{
-			lock (_events)
-			{
-				_events.Add((category, action, label, value != null ? value.LongValue() : (long?)null));
-			}
+			Events.Add((category, action, label, value.LongValue()));
 		}
 
 		public void TrackTransaction(Transaction transaction)
 		{
-			lock (_transactions)
-			{
-				_transactions.Add(transaction);
-			}
+			Transactions.Add(transaction);
 		}
 	}
 
 	public class Transaction
 	{
-		private readonly List<Item> _items = new List<Item>();
-
-		private Transaction(Builder builder)
-		{
-			TransactionId = builder.TransactionId;
-			TotalCostInMicros = builder.TotalCostInMicros;
-			CurrencyCode = builder.CurrencyCode;
-			Affiliation = builder.Affiliation;
-			TotalTaxInMicros = builder.TotalTaxInMicros;
-			ShippingCostInMicros = builder.ShippingCostInMicros;
-		}
+		public readonly List<Item> Items = new List<Item>();
 
 		public string TransactionId { get; private set; }
-
 		public long TotalCostInMicros { get; private set; }
-
 		public string CurrencyCode { get; private set; }
-
 		public string Affiliation { get; private set; }
-
 		public long TotalTaxInMicros { get; private set; }
-
 		public long ShippingCostInMicros { get; private set; }
-
-		public List<Item> Items
-		{
-			get { return _items; }
-		}
 
 		public void AddItem(Item item)
 		{
-			_items.Add(item);
+			Items.Add(item);
 		}
 
 		public class Builder
 		{
-			internal string TransactionId;
-			internal long TotalCostInMicros;
-			internal string CurrencyCode;
-			internal string Affiliation;
-			internal long TotalTaxInMicros;
-			internal long ShippingCostInMicros;
+			private readonly Transaction _transaction = new Transaction();
 
 			public Builder(string transactionId, long totalCostInMicros)
 			{
-				TransactionId = transactionId;
-				TotalCostInMicros = totalCostInMicros;
+				_transaction.TransactionId = transactionId;
+				_transaction.TotalCostInMicros = totalCostInMicros;
 			}
 
 			public Builder SetCurrencyCode(string currencyCode)
 			{
-				CurrencyCode = currencyCode;
+				_transaction.CurrencyCode = currencyCode;
 				return this;
 			}
 
 			public Builder SetAffiliation(string affiliation)
 			{
-				Affiliation = affiliation;
+				_transaction.Affiliation = affiliation;
 				return this;
 			}
 
 			public Builder SetTotalTaxInMicros(long totalTaxInMicros)
 			{
-				TotalTaxInMicros = totalTaxInMicros;
+				_transaction.TotalTaxInMicros = totalTaxInMicros;
 				return this;
 			}
 
 			public Builder SetShippingCostInMicros(long shippingCostInMicros)
 			{
-				ShippingCostInMicros = shippingCostInMicros;
+				_transaction.ShippingCostInMicros = shippingCostInMicros;
 				return this;
 			}
 
 			public Transaction Build()
 			{
-				return new Transaction(this);
+				return _transaction;
 			}
 		}
 
 		public class Item
 		{
-			private Item(Builder builder)
-			{
-				Sku = builder.Sku;
-				Name = builder.Name;
-				PriceInMicros = builder.PriceInMicros;
-				Quantity = builder.Quantity;
-				ProductCategory = builder.ProductCategory;
-			}
-
 			public string Sku { get; private set; }
-
 			public string Name { get; private set; }
-
 			public long PriceInMicros { get; private set; }
-
 			public long Quantity { get; private set; }
-
 			public string ProductCategory { get; private set; }
 
 			public class Builder
 			{
-				internal string Sku;
-				internal string Name;
-				internal long PriceInMicros;
-				internal long Quantity;
-				internal string ProductCategory;
+				private readonly Item _item = new Item();
 
 				public Builder(string sku, string name, long priceInMicros, long quantity)
 				{
-					Sku = sku;
-					Name = name;
-					PriceInMicros = priceInMicros;
-					Quantity = quantity;
+					_item.Sku = sku;
+					_item.Name = name;
+					_item.PriceInMicros = priceInMicros;
+					_item.Quantity = quantity;
 				}
 
 				public Builder SetProductCategory(string productCategory)
 				{
-					ProductCategory = productCategory;
+					_item.ProductCategory = productCategory;
 					return this;
 				}
 
 				public Item Build()
 				{
-					return new Item(this);
+					return _item;
 				}
 			}
 		}

@@ -14,10 +14,5 @@ namespace Java.IO
 		{
 			get { return System.IO.Path.GetFullPath(_path); }
 		}
-
-		public override string ToString()
-		{
-			return _path;
-		}
 	}
 }

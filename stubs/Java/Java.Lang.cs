@@ -6,10 +6,6 @@ namespace Java.Lang
 {
 	public class Object : IDisposable
 	{
-		public Object()
-		{
-		}
-
 		// Xamarin releases the Java peer here; a plain .NET object holds nothing to release.
 		public void Dispose()
 		{
@@ -28,11 +24,6 @@ namespace Java.Lang
 		public long LongValue()
 		{
 			return _value;
-		}
-
-		public override string ToString()
-		{
-			return _value.ToString(System.Globalization.CultureInfo.InvariantCulture);
 		}
 	}
 

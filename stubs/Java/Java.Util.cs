@@ -12,9 +12,9 @@ namespace Java.Util
 	{
 		private readonly string _language;
 
-		public Locale(string language)
+		private Locale(string language)
 		{
-			_language = language ?? string.Empty;
+			_language = language;
 		}
 
 		public static Locale Default
@@ -30,11 +30,6 @@ namespace Java.Util
 		public string Language
 		{
 			get { return _language; }
-		}
-
-		public override string ToString()
-		{
-			return _language;
 		}
 	}
 }

@@ -26,22 +26,15 @@ namespace Tapjoy
 
 	public class TapjoyConnect
 	{
-		private static readonly object _lock = new object();
 		private static TapjoyConnect _instance;
-		private static int _balance;
-		private static int _offersShown;
-		private static int _shutDownEventsSent;
 
 		// The name of the account's currency, as the Tapjoy dashboard would set it.
 		public static string CurrencyName = "coins";
 
-		private readonly string _appId;
-		private readonly string _secretKey;
-
 		private TapjoyConnect(string appId, string secretKey)
 		{
-			_appId = appId;
-			_secretKey = secretKey;
+			AppId = appId;
+			SecretKey = secretKey;
 		}
 
 		public static TapjoyConnect TapjoyConnectInstance
@@ -49,39 +42,18 @@ namespace Tapjoy
 			get { return _instance; }
 		}
 
-		public string AppId
-		{
-			get { return _appId; }
-		}
+		public string AppId { get; private set; }
 
-		public string SecretKey
-		{
-			get { return _secretKey; }
-		}
+		public string SecretKey { get; private set; }
 
 		// The account's point balance.
-		public static int Balance
-		{
-			get
-			{
-				lock (_lock)
-				{
-					return _balance;
-				}
-			}
-		}
+		public static int Balance { get; private set; }
 
 		// How many times the offerwall was opened.
-		public static int OffersShown
-		{
-			get { return _offersShown; }
-		}
+		public static int OffersShown { get; private set; }
 
 		// How many shut-down events were sent.
-		public static int ShutDownEventsSent
-		{
-			get { return _shutDownEventsSent; }
-		}
+		public static int ShutDownEventsSent { get; private set; }
 
 		public static void RequestTapjoyConnect(Context context, string appId, string secretKey, Hashtable flags, ITapjoyConnectNotifier notifier)
 		{
@@ -99,23 +71,16 @@ namespace Tapjoy
 		// An offer completed: the host or a test gives the account its points.
 		public static void AwardTapPoints(int amount)
 		{
-			lock (_lock)
-			{
-				_balance += amount;
-			}
+			Balance += amount;
 		}
 
 		// Back to a new account with no connection.
 		public static void Reset()
 		{
-			lock (_lock)
-			{
-				_instance = null;
-				_balance = 0;
-				_offersShown = 0;
-				_shutDownEventsSent = 0;
-				CurrencyName = "coins";
-			}
+			_instance = null;
+			Balance = 0;
+			OffersShown = 0;
+			ShutDownEventsSent = 0;
 		}
 
 		public void GetTapPoints(ITapjoyNotifier notifier)
@@ -125,50 +90,24 @@ namespace Tapjoy
 
 		public void SpendTapPoints(int amount, ITapjoySpendPointsNotifier notifier)
 		{
-			int balance;
-			string error = null;
-			lock (_lock)
+			if (amount > Balance)
 			{
-				if (amount <= 0)
-				{
-					error = "Amount must be a positive number";
-				}
-				else if (amount > _balance)
-				{
-					error = "Balance too low";
-				}
-				else
-				{
-					_balance -= amount;
-				}
-
-				balance = _balance;
+				notifier.GetSpendPointsResponseFailed("Balance too low");
+				return;
 			}
 
-			if (error != null)
-			{
-				notifier.GetSpendPointsResponseFailed(error);
-			}
-			else
-			{
-				notifier.GetSpendPointsResponse(CurrencyName, balance);
-			}
+			Balance -= amount;
+			notifier.GetSpendPointsResponse(CurrencyName, Balance);
 		}
 
 		public void ShowOffers()
 		{
-			lock (_lock)
-			{
-				_offersShown++;
-			}
+			OffersShown++;
 		}
 
 		public void SendShutDownEvent()
 		{
-			lock (_lock)
-			{
-				_shutDownEventsSent++;
-			}
+			ShutDownEventsSent++;
 		}
 	}
 }

@@ -42,7 +42,7 @@ namespace Jalreza.Tests
 				File.WriteAllText(Path.Combine(folder, nameAndJson[i] + ".bin"), nameAndJson[i + 1]);
 			var loader = Get<BinaryLoader>();
 			loader.Directory = folder;
-			return new Restore(() => loader.Directory = "Data");
+			return new Undo(() => loader.Directory = "Data");
 		}
 
 		//an element loaded and set up, after its first update (which shows frame 0), updates of 0.11 s
@@ -85,10 +85,11 @@ namespace Jalreza.Tests
 				Directory.Delete(Temp, true);
 		}
 
-		private class Restore : IDisposable
+		//runs its action when disposed
+		public class Undo : IDisposable
 		{
 			private readonly Action _action;
-			public Restore(Action action) { _action = action; }
+			public Undo(Action action) { _action = action; }
 			public void Dispose() { _action(); }
 		}
 	}

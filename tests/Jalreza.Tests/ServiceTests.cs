@@ -75,7 +75,7 @@ namespace Jalreza.Tests
 				analytics.LevelCompleted("desert");
 				analytics.LevelFailed("canyon", "crash");
 				Assert.Equal(new[] { "garage" }, tracker.Views);
-				Assert.Equal(("ui", "tap", "play", (long?)3), tracker.Events.Single());
+				Assert.Equal(("ui", "tap", "play", 3L), tracker.Events.Single());
 				Assert.Equal(new[] { "screen_garage", "ui_tap_play" }, TalkingDataGA.Events);
 				Assert.Equal((50.0, "daily"), TDGAVirtualCurrency.Rewards.Single());
 				Assert.Equal(("nitro", 2, 40.0), TDGAItem.Purchases.Single());
@@ -358,7 +358,7 @@ namespace Jalreza.Tests
 			var saved = lists.Select(l => l.Cast<object>().ToArray()).ToArray();
 			foreach (var list in lists)
 				list.Clear();
-			return new Undo(() =>
+			return new AppFixture.Undo(() =>
 			{
 				for (int i = 0; i < lists.Length; i++)
 				{
@@ -377,7 +377,7 @@ namespace Jalreza.Tests
 			if (clear)
 				foreach (var field in fields)
 					field.SetValue(null, null);
-			return new Undo(() =>
+			return new AppFixture.Undo(() =>
 			{
 				for (int i = 0; i < fields.Length; i++)
 					fields[i].SetValue(null, values[i]);
@@ -401,20 +401,13 @@ namespace Jalreza.Tests
 			var stored = (prefs.GetString("UserId", null), prefs.GetString("Email", null));
 			Session.Reset();
 			Session.ActiveSession = new Session(Xna.Game.Activity);
-			return new Undo(() =>
+			return new AppFixture.Undo(() =>
 			{
 				Session.Reset();
 				Session.ActiveSession = session;
 				(facebook.UserId, facebook.Email, facebook.FanPageName) = user;
 				prefs.Edit().PutString("UserId", stored.Item1).PutString("Email", stored.Item2).Commit();
 			});
-		}
-
-		private class Undo : IDisposable
-		{
-			private readonly Action _action;
-			public Undo(Action action) { _action = action; }
-			public void Dispose() { _action(); }
 		}
 
 		//an ad server on 127.0.0.1: answers each request with the next body (null: status 500), the last one from then on
