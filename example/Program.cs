@@ -1,4 +1,5 @@
 using System.Reflection;
+using Android.OS;
 using FuelAndFury;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -54,6 +55,7 @@ namespace Example
 			var activity = new HostActivity();
 			activity.PerformCreate(null);
 			activity.PerformPause();
+			activity.PerformSaveInstanceState(new Bundle());
 			activity.PerformStop();
 			activity.PerformDestroy();
 		}

@@ -110,6 +110,16 @@ namespace Android.App
 			OnDestroy();
 		}
 
+		public void PerformSaveInstanceState(Bundle outState)
+		{
+			OnSaveInstanceState(outState);
+		}
+
+		public void PerformNewIntent(Intent intent)
+		{
+			OnNewIntent(intent);
+		}
+
 		public void DispatchActivityResult(int requestCode, Result resultCode, Intent data)
 		{
 			OnActivityResult(requestCode, resultCode, data);

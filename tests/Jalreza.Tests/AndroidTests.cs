@@ -315,6 +315,12 @@ namespace Jalreza.Tests
 				_app.Activity.PerformResume();
 				Assert.Equal(pauses + 1, TalkingDataGA.PauseCount);
 				Assert.Equal(resumes + 1, TalkingDataGA.ResumeCount);
+				//a new intent reaches its handlers
+				Intent received = null;
+				AndroidEvents.OnNewIntent += intent => received = intent;
+				var sent = new Intent(Intent.ActionView);
+				_app.Activity.PerformNewIntent(sent);
+				Assert.Same(sent, received);
 			}
 			finally
 			{

@@ -53,12 +53,6 @@ namespace Jalreza.Tests
 			return (List<Vector2>)AppFixture.Field(text, "_linePositions");
 		}
 
-		private void SetActive(bool active)
-		{
-			typeof(Game).GetMethod(active ? "OnActivated" : "OnDeactivated", BindingFlags.NonPublic | BindingFlags.Instance)
-				.Invoke(_app.Game, new object[] { _app.Game, EventArgs.Empty });
-		}
-
 		[Fact]
 		public void PressOverAButtonGreysItAndReleaseOverItPlaysItsClickStateThenItsActions()
 		{
@@ -385,15 +379,17 @@ namespace Jalreza.Tests
 				Assert.Equal(MediaState.Stopped, MediaPlayer.State);
 				sounds.SetMusic("theme", true);
 				Assert.Equal(MediaState.Playing, MediaPlayer.State);
-				//backgrounded: the music pauses and sounds stay silent; resumed: the music plays
-				SetActive(false);
+				//the activity paused: the music pauses and sounds stay silent; resumed: the music plays
+				_app.Activity.PerformPause();
 				Assert.Equal(MediaState.Paused, MediaPlayer.State);
 				sounds.PlaySound("hum");
 				Assert.Empty(instances);
-				SetActive(true);
+				_app.Activity.PerformResume();
 				Assert.Equal(MediaState.Playing, MediaPlayer.State);
-				//StopMusic forgets the name, so the same music plays again; no name stops it
+				//stopped music stays stopped through a pause and resume; StopMusic forgets the name, so the same music plays again; no name stops it
 				sounds.StopMusic();
+				_app.Activity.PerformPause();
+				_app.Activity.PerformResume();
 				Assert.Equal(MediaState.Stopped, MediaPlayer.State);
 				sounds.SetMusic("theme");
 				Assert.Equal(MediaState.Playing, MediaPlayer.State);
@@ -438,7 +434,6 @@ namespace Jalreza.Tests
 				sounds.DefaultMusicVolume = 0.5f;
 				sounds.SetMusicVolumeToDefault();
 				sounds.SetMusic(null);
-				typeof(SoundManager).GetField("_music", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(sounds, null);
 				MediaPlayer.Volume = mediaVolume;
 				sounds.DisposeSounds();
 				cache.Remove("hum");

@@ -84,7 +84,7 @@ namespace Jalreza.Tests
 				Assert.Equal(new[] { "desert" }, TDGAMission.Completed);
 				Assert.Equal(("canyon", "crash"), TDGAMission.Failed.Single());
 
-				analytics.AvailablePurchases = new Dictionary<string, Purchase> { { "coins", new Purchase { Id = "coins", PriceUSD = 0.99f, CurrencyCount = 500 } } };
+				analytics.AvailablePurchases = new Dictionary<string, Purchase> { { "coins", new Purchase { Id = "coins", PriceUSD = 2.09f, CurrencyCount = 500 } } };
 				try
 				{
 					analytics.StartPurchase("coins", "t1");
@@ -97,12 +97,12 @@ namespace Jalreza.Tests
 					analytics.AvailablePurchases = null;
 				}
 
-				Assert.Equal(("t1", "coins", (double)0.99f, "USD", 500.0, "IAP"), TDGAVirtualCurrency.ChargeRequests.Single());
+				Assert.Equal(("t1", "coins", (double)2.09f, "USD", 500.0, "IAP"), TDGAVirtualCurrency.ChargeRequests.Single());
 				Assert.Equal(new[] { "t1" }, TDGAVirtualCurrency.ChargeSuccesses);
 				var transaction = tracker.Transactions.Single();
-				Assert.Equal(("t1", 990000L, "USD"), (transaction.TransactionId, transaction.TotalCostInMicros, transaction.CurrencyCode));
+				Assert.Equal(("t1", 2090000L, "USD"), (transaction.TransactionId, transaction.TotalCostInMicros, transaction.CurrencyCode));
 				var item = transaction.Items.Single();
-				Assert.Equal(("coins", 990000L, 1L), (item.Sku, item.PriceInMicros, item.Quantity));
+				Assert.Equal(("coins", 2090000L, 1L), (item.Sku, item.PriceInMicros, item.Quantity));
 			}
 		}
 
@@ -118,11 +118,15 @@ namespace Jalreza.Tests
 				Assert.Equal(("42", "ann@example.com"), (facebook.UserId, facebook.Email));
 				Assert.Equal(("42", "ann@example.com"), (prefs.GetString("UserId", null), prefs.GetString("Email", null)));
 
-				//a new activity: its service reads them back in OnCreate
+				//a new process after Android saved the activity's state: its service reads the user back and restores the session from the bundle
+				var saved = new Android.OS.Bundle();
+				_app.Activity.PerformSaveInstanceState(saved);
 				using (KeepEvents(true))
 				{
+					Session.Reset();
 					var next = new AndroidFacebookService(_app.Game);
-					AndroidEvents.InvokeOnCreate(null);
+					AndroidEvents.InvokeOnCreate(saved);
+					Assert.True(Session.ActiveSession.IsOpened);
 					Assert.Equal(("42", "ann@example.com"), (next.UserId, next.Email));
 				}
 

@@ -73,7 +73,7 @@ namespace Jalreza.XNA
                 {
                     TDGAVirtualCurrency.OnChargeSuccess(transactionId);
 
-                    long itemPriceMicros = (long)(product.PriceUSD * 1000000.0f);
+                    long itemPriceMicros = (long)Math.Round(product.PriceUSD * 1000000.0);
                     Transaction trans = new Transaction.Builder(transactionId, itemPriceMicros).SetCurrencyCode("USD").SetAffiliation("In-App Store").SetTotalTaxInMicros((long)0).SetShippingCostInMicros((long)0).Build();
                     Transaction.Item item = new Transaction.Item.Builder(product.Id, product.Id, itemPriceMicros, (long)1).SetProductCategory("IAPs").Build();
                     trans.AddItem(item);

@@ -390,7 +390,7 @@ namespace Jalreza.XNA
 
 		private void OnResumed()
 		{
-			if (_music != null)
+			if (_music != null && !string.IsNullOrEmpty(_musicName))
 			{
 				MediaPlayer.Play(_music);
 			}
