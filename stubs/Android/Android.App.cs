@@ -30,12 +30,11 @@ namespace Android.App
 
 		public void StartActivityForResult(Intent intent, int requestCode)
 		{
-			RecordIntent(intent);
+			StartActivity(intent);
 		}
 
 		public void SetContentView(View view)
 		{
-			_window.SetContentView(view);
 			OnContentChanged();
 		}
 
@@ -149,7 +148,6 @@ namespace Android.App
 	{
 		Canceled = 0,
 		Ok = -1,
-		FirstUser = 1,
 	}
 
 	public class Dialog : IDialogInterface

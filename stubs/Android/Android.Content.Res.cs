@@ -58,36 +58,33 @@ namespace Android.Content.Res
 		private static StringTable LoadTable(string folder)
 		{
 			string path = Path.Combine(AppContext.BaseDirectory, "Resources", folder);
-			lock (_tables)
+			StringTable table;
+			if (!_tables.TryGetValue(path, out table))
 			{
-				StringTable table;
-				if (!_tables.TryGetValue(path, out table))
+				table = new StringTable();
+				if (Directory.Exists(path))
 				{
-					table = new StringTable();
-					if (Directory.Exists(path))
+					string[] files = Directory.GetFiles(path, "*.xml");
+					Array.Sort(files, StringComparer.Ordinal);
+					foreach (string file in files)
 					{
-						string[] files = Directory.GetFiles(path, "*.xml");
-						Array.Sort(files, StringComparer.Ordinal);
-						foreach (string file in files)
+						foreach (XElement element in XDocument.Load(file).Root.Elements("string"))
 						{
-							foreach (XElement element in XDocument.Load(file).Root.Elements("string"))
+							string name = (string)element.Attribute("name");
+							if (!table.Values.ContainsKey(name))
 							{
-								string name = (string)element.Attribute("name");
-								if (!table.Values.ContainsKey(name))
-								{
-									table.Names.Add(name);
-								}
-
-								table.Values[name] = Unescape(element.Value);
+								table.Names.Add(name);
 							}
+
+							table.Values[name] = Unescape(element.Value);
 						}
 					}
-
-					_tables[path] = table;
 				}
 
-				return table;
+				_tables[path] = table;
 			}
+
+			return table;
 		}
 
 		// Android's rules for string resources: runs of whitespace become one space, the ends are trimmed,

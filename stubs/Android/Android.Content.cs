@@ -86,15 +86,7 @@ namespace Android.Content
 
 		public void StartActivity(Intent intent)
 		{
-			RecordIntent(intent);
-		}
-
-		internal void RecordIntent(Intent intent)
-		{
-			lock (_startedIntents)
-			{
-				_startedIntents.Add(intent);
-			}
+			_startedIntents.Add(intent);
 		}
 
 		private static string ReadPackageName()
@@ -201,15 +193,12 @@ namespace Android.Content
 				}
 
 				Directory.CreateDirectory(Path.GetDirectoryName(_file));
-				string temporary = _file + ".tmp";
 				// Characters XML cannot hold (saved data may be any text) are written as character references.
 				XmlWriterSettings settings = new XmlWriterSettings { CheckCharacters = false, Indent = true, NewLineHandling = NewLineHandling.Entitize };
-				using (XmlWriter writer = XmlWriter.Create(temporary, settings))
+				using (XmlWriter writer = XmlWriter.Create(_file, settings))
 				{
 					new XDocument(map).Save(writer);
 				}
-
-				File.Move(temporary, _file, true);
 			}
 		}
 

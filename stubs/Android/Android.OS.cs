@@ -34,10 +34,7 @@ namespace Android.OS
 
 	public enum BuildVersionCodes
 	{
-		Honeycomb = 11,
 		HoneycombMr1 = 12,
-		HoneycombMr2 = 13,
-		Kitkat = 19,
 		Lollipop = 21,
 	}
 

@@ -38,18 +38,10 @@ namespace Android.Views
 	{
 		private readonly List<View> _contentViews = new List<View>();
 
-		// The view given to Activity.SetContentView.
-		public View ContentView { get; private set; }
-
 		// The views added with AddContentView, in order; removing one takes it off the window.
 		public List<View> ContentViews
 		{
 			get { return _contentViews; }
-		}
-
-		public void SetContentView(View view)
-		{
-			ContentView = view;
 		}
 
 		public void AddContentView(View view, ViewGroup.LayoutParams @params)

@@ -43,14 +43,12 @@ namespace Com.Facebook
 		public const int DefaultAuthorizeActivityCode = 0xface;
 		private const string LoginAction = "com.facebook.LoginActivity";
 
-		private static readonly object _staticLock = new object();
 		private static Session _activeSession;
 		private static bool _tokenCached;
 
 		// The Facebook account the user logs in with on this device: set by the host or a test; null for none.
 		public static IGraphUser DeviceAccount;
 
-		private readonly object _lock = new object();
 		private readonly List<IStatusCallback> _callbacks = new List<IStatusCallback>();
 		private SessionState _state;
 		private IGraphUser _user;
@@ -58,10 +56,7 @@ namespace Com.Facebook
 
 		public Session(Context context)
 		{
-			lock (_staticLock)
-			{
-				_state = _tokenCached ? SessionState.CreatedTokenLoaded : SessionState.Created;
-			}
+			_state = _tokenCached ? SessionState.CreatedTokenLoaded : SessionState.Created;
 		}
 
 		public interface IStatusCallback
@@ -71,20 +66,8 @@ namespace Com.Facebook
 
 		public static Session ActiveSession
 		{
-			get
-			{
-				lock (_staticLock)
-				{
-					return _activeSession;
-				}
-			}
-			set
-			{
-				lock (_staticLock)
-				{
-					_activeSession = value;
-				}
-			}
+			get { return _activeSession; }
+			set { _activeSession = value; }
 		}
 
 		public bool IsOpened
@@ -99,36 +82,21 @@ namespace Com.Facebook
 
 		public SessionState State
 		{
-			get
-			{
-				lock (_lock)
-				{
-					return _state;
-				}
-			}
+			get { return _state; }
 		}
 
 		// The account the session is open for.
 		internal IGraphUser User
 		{
-			get
-			{
-				lock (_lock)
-				{
-					return _user;
-				}
-			}
+			get { return _user; }
 		}
 
 		// Back to a device with no account, no cached token and no active session.
 		public static void Reset()
 		{
-			lock (_staticLock)
-			{
-				DeviceAccount = null;
-				_tokenCached = false;
-				_activeSession = null;
-			}
+			DeviceAccount = null;
+			_tokenCached = false;
+			_activeSession = null;
 		}
 
 		public static Session OpenActiveSession(Activity activity, bool allowLoginUI, IStatusCallback callback)
@@ -183,31 +151,22 @@ namespace Com.Facebook
 
 		public void AddCallback(IStatusCallback callback)
 		{
-			lock (_lock)
+			if (callback != null && !_callbacks.Contains(callback))
 			{
-				if (callback != null && !_callbacks.Contains(callback))
-				{
-					_callbacks.Add(callback);
-				}
+				_callbacks.Add(callback);
 			}
 		}
 
 		public void RemoveCallback(IStatusCallback callback)
 		{
-			lock (_lock)
-			{
-				_callbacks.Remove(callback);
-			}
+			_callbacks.Remove(callback);
 		}
 
 		public void OpenForRead(OpenRequest request)
 		{
-			lock (_lock)
+			if (_state != SessionState.Created && _state != SessionState.CreatedTokenLoaded)
 			{
-				if (_state != SessionState.Created && _state != SessionState.CreatedTokenLoaded)
-				{
-					throw new Java.Lang.Exception("Cannot open a session that is " + _state + ".");
-				}
+				throw new Java.Lang.Exception("Cannot open a session that is " + _state + ".");
 			}
 
 			if (request != null)
@@ -222,11 +181,7 @@ namespace Com.Facebook
 			// A cached token opens at once; else the login activity is started and its result opens the session.
 			if (!fromToken)
 			{
-				lock (_lock)
-				{
-					_loginPending = true;
-				}
-
+				_loginPending = true;
 				request.Activity.StartActivityForResult(new Intent(LoginAction), DefaultAuthorizeActivityCode);
 				return;
 			}
@@ -243,42 +198,27 @@ namespace Com.Facebook
 				return;
 			}
 
-			lock (_staticLock)
-			{
-				_tokenCached = true;
-			}
-
-			lock (_lock)
-			{
-				_user = account;
-			}
+			_tokenCached = true;
+			_user = account;
 
 			SetState(SessionState.Opened, null);
 		}
 
 		public void CloseAndClearTokenInformation()
 		{
-			lock (_staticLock)
-			{
-				_tokenCached = false;
-			}
-
+			_tokenCached = false;
 			Close();
 		}
 
 		// The login activity's answer (the host or a test gives it): Ok logs in with the device's account.
 		public bool OnActivityResult(Activity currentActivity, int requestCode, int resultCode, Intent data)
 		{
-			lock (_lock)
+			if (!_loginPending || requestCode != DefaultAuthorizeActivityCode || _state != SessionState.Opening)
 			{
-				if (!_loginPending || requestCode != DefaultAuthorizeActivityCode || _state != SessionState.Opening)
-				{
-					return false;
-				}
-
-				_loginPending = false;
+				return false;
 			}
 
+			_loginPending = false;
 			FinishOpen(resultCode == (int)Result.Ok);
 			return true;
 		}
@@ -298,19 +238,13 @@ namespace Com.Facebook
 
 		private void SetState(SessionState state, Java.Lang.Exception exception)
 		{
-			List<IStatusCallback> callbacks;
-			lock (_lock)
+			_state = state;
+			if (state == SessionState.Closed || state == SessionState.ClosedLoginFailed)
 			{
-				_state = state;
-				if (state == SessionState.Closed || state == SessionState.ClosedLoginFailed)
-				{
-					_user = null;
-				}
-
-				callbacks = new List<IStatusCallback>(_callbacks);
+				_user = null;
 			}
 
-			foreach (IStatusCallback callback in callbacks)
+			foreach (IStatusCallback callback in new List<IStatusCallback>(_callbacks))
 			{
 				callback.Call(this, state, exception);
 			}

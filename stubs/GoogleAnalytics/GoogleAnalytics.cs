@@ -66,9 +66,6 @@ namespace GoogleAnalyticsTracking
 		public string TransactionId { get; private set; }
 		public long TotalCostInMicros { get; private set; }
 		public string CurrencyCode { get; private set; }
-		public string Affiliation { get; private set; }
-		public long TotalTaxInMicros { get; private set; }
-		public long ShippingCostInMicros { get; private set; }
 
 		public void AddItem(Item item)
 		{
@@ -93,19 +90,16 @@ namespace GoogleAnalyticsTracking
 
 			public Builder SetAffiliation(string affiliation)
 			{
-				_transaction.Affiliation = affiliation;
 				return this;
 			}
 
 			public Builder SetTotalTaxInMicros(long totalTaxInMicros)
 			{
-				_transaction.TotalTaxInMicros = totalTaxInMicros;
 				return this;
 			}
 
 			public Builder SetShippingCostInMicros(long shippingCostInMicros)
 			{
-				_transaction.ShippingCostInMicros = shippingCostInMicros;
 				return this;
 			}
 
@@ -118,10 +112,8 @@ namespace GoogleAnalyticsTracking
 		public class Item
 		{
 			public string Sku { get; private set; }
-			public string Name { get; private set; }
 			public long PriceInMicros { get; private set; }
 			public long Quantity { get; private set; }
-			public string ProductCategory { get; private set; }
 
 			public class Builder
 			{
@@ -130,14 +122,12 @@ namespace GoogleAnalyticsTracking
 				public Builder(string sku, string name, long priceInMicros, long quantity)
 				{
 					_item.Sku = sku;
-					_item.Name = name;
 					_item.PriceInMicros = priceInMicros;
 					_item.Quantity = quantity;
 				}
 
 				public Builder SetProductCategory(string productCategory)
 				{
-					_item.ProductCategory = productCategory;
 					return this;
 				}
 

@@ -15,15 +15,11 @@ namespace TalkingGame
 		// The event ids sent, in order.
 		public static readonly List<string> Events = new List<string>();
 
-		public static string AppId { get; private set; }
-		public static string PartnerId { get; private set; }
 		public static int ResumeCount { get; private set; }
 		public static int PauseCount { get; private set; }
 
 		public static void Init(Context context, string appId, string partnerId)
 		{
-			AppId = appId;
-			PartnerId = partnerId;
 		}
 
 		// A stable id for this machine: a hash of its name.

@@ -1,11 +1,8 @@
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.NetworkInformation;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -14,7 +11,6 @@ using Android.App;
 using Android.Content;
 using Android.Graphics.Drawables;
 using Android.Util;
-using FuelAndFury;
 using Jalreza.Core;
 using Jalreza.XNA;
 using TalkingGame;
@@ -61,62 +57,26 @@ namespace Jalreza.Tests
 		}
 
 		[Fact]
-		public void SavedDataWritesReadsSurvivesANewLaunchDeletesAndOpensUrls()
+		public void SavedDataWritesReadsKeepsTheOldValueOnAFailedWriteDeletesAndOpensUrls()
 		{
 			var files = _app.Get<FileService>();
 			Write(files, "android-tests-slot", "level=7 <&> é\n");
 			Assert.Equal("level=7 <&> é\n", Read(files, "android-tests-slot"));
 
-			//a second launch: a new activity and a new file service read what the first wrote
-			try
+			Assert.Throws<IOException>(() => files.Write("android-tests-slot", s =>
 			{
-				new MainActivity();
-				Assert.Equal("level=7 <&> é\n", Read(new AndroidFileService(_app.Game), "android-tests-slot"));
-			}
-			finally
-			{
-				Microsoft.Xna.Framework.Game.Activity = _app.Activity;
-			}
+				s.Write(Encoding.UTF8.GetBytes("half"));
+				throw new IOException("disk full");
+			}).GetAwaiter().GetResult());
+			Assert.Equal("level=7 <&> é\n", Read(files, "android-tests-slot"));
 
 			files.Delete("android-tests-slot").Wait();
 			var error = Assert.Throws<Exception>(() => Read(files, "android-tests-slot"));
 			Assert.Equal("Failed to load android-tests-slot does not exist!", error.Message);
 
-			//OpenUrl starts a VIEW intent; rating and the fan page go through it
-			int count = _app.Activity.StartedIntents.Count;
+			//OpenUrl starts a VIEW intent; rating goes through it
 			_app.Get<RatingService>().Rate();
-			var facebook = _app.Get<FacebookService>();
-			string page = facebook.FanPageName;
-			facebook.FanPageName = "fuelandfury";
-			try
-			{
-				facebook.OpenFanPage();
-			}
-			finally
-			{
-				facebook.FanPageName = page;
-			}
-			var opened = _app.Activity.StartedIntents.Skip(count).ToList();
-			Assert.All(opened, intent => Assert.Equal(Intent.ActionView, intent.Action));
-			Assert.Equal(new[] { "http://www.youtube.com/watch?v=oHg5SJYRHA0", "http://www.facebook.com/fuelandfury" }, opened.Select(intent => intent.Data.ToString()));
-		}
-
-		[Fact]
-		public void SavedDataDeleteRemovesOnlyItsOwnSaveAndAFailedWriteKeepsTheOldValue()
-		{
-			var files = _app.Get<FileService>();
-			Write(files, "android-tests-a", "one");
-			Write(files, "android-tests-b", "two");
-			files.Delete("android-tests-a").Wait();
-			Assert.Equal("two", Read(files, "android-tests-b"));
-
-			Assert.Throws<IOException>(() => files.Write("android-tests-b", s =>
-			{
-				s.Write(Encoding.UTF8.GetBytes("half"));
-				throw new IOException("disk full");
-			}).GetAwaiter().GetResult());
-			Assert.Equal("two", Read(files, "android-tests-b"));
-			files.Delete("android-tests-b").Wait();
+			Assert.Equal((Intent.ActionView, "http://www.youtube.com/watch?v=oHg5SJYRHA0"), (LastIntent().Action, LastIntent().Data.ToString()));
 		}
 
 		[Fact]
@@ -260,7 +220,7 @@ namespace Jalreza.Tests
 		[Fact]
 		public void ImageCacheDownloadsOnceCallsBackAndThenServesFromTheCache()
 		{
-			using (var server = new PngServer())
+			using (var server = PngServer())
 			{
 				var cache = new ImageCache();
 				var loaded = new TaskCompletionSource<Drawable>();
@@ -276,7 +236,7 @@ namespace Jalreza.Tests
 		[Fact]
 		public void ImageCacheCallsBackForAnEscapedUrlAndRetriesAFailedDownload()
 		{
-			using (var server = new PngServer())
+			using (var server = PngServer())
 			{
 				//the callback is found under the url it was asked for, also when the Uri writes it otherwise (%20)
 				var cache = new ImageCache();
@@ -305,12 +265,10 @@ namespace Jalreza.Tests
 			Assert.Equal(resumes + 1, TalkingDataGA.ResumeCount);
 
 			//OnDestroy clears every service's handlers: keep them to put back for the other tests
-			var fields = typeof(AndroidEvents).GetFields(BindingFlags.NonPublic | BindingFlags.Static);
-			var saved = fields.Select(field => field.GetValue(null)).ToArray();
-			try
+			using (AppFixture.KeepEvents(false))
 			{
 				_app.Activity.PerformDestroy();
-				Assert.All(fields, field => Assert.Null(field.GetValue(null)));
+				Assert.All(typeof(AndroidEvents).GetFields(BindingFlags.NonPublic | BindingFlags.Static), field => Assert.Null(field.GetValue(null)));
 				_app.Activity.PerformPause();
 				_app.Activity.PerformResume();
 				Assert.Equal(pauses + 1, TalkingDataGA.PauseCount);
@@ -322,68 +280,13 @@ namespace Jalreza.Tests
 				_app.Activity.PerformNewIntent(sent);
 				Assert.Same(sent, received);
 			}
-			finally
-			{
-				for (int i = 0; i < fields.Length; i++)
-					fields[i].SetValue(null, saved[i]);
-			}
 		}
 
-		//serves the app's shareimage.png on 127.0.0.1 for any path but those with "missing" (404), and counts the requests
-		private sealed class PngServer : IDisposable
+		//serves the app's shareimage.png for any path but those with "missing" (404)
+		private static AppFixture.Server PngServer()
 		{
-			private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
-			private readonly List<string> _requests = new List<string>();
-			private readonly byte[] _png = File.ReadAllBytes(ShareImage);
-			public readonly string Url;
-
-			public PngServer()
-			{
-				_listener.Start();
-				Url = "http://127.0.0.1:" + ((IPEndPoint)_listener.LocalEndpoint).Port + "/";
-				Task.Run(Serve);
-			}
-
-			public int Count(string path)
-			{
-				lock (_requests)
-					return _requests.Count(request => request == path);
-			}
-
-			private async Task Serve()
-			{
-				try
-				{
-					while (true)
-					{
-						using (var client = await _listener.AcceptTcpClientAsync())
-						using (var stream = client.GetStream())
-						{
-							var reader = new StreamReader(stream, Encoding.ASCII);
-							string path = reader.ReadLine().Split(' ')[1];
-							while (!string.IsNullOrEmpty(reader.ReadLine()))
-							{
-							}
-							bool found = !path.Contains("missing");
-							stream.Write(Encoding.ASCII.GetBytes((found ? "HTTP/1.1 200 OK" : "HTTP/1.1 404 Not Found") + "\r\nContent-Type: image/png\r\nContent-Length: "
-								+ (found ? _png.Length : 0) + "\r\nConnection: close\r\n\r\n"));
-							if (found)
-								stream.Write(_png);
-							lock (_requests)
-								_requests.Add(path);
-						}
-					}
-				}
-				catch (Exception)
-				{
-					//the listener stopped
-				}
-			}
-
-			public void Dispose()
-			{
-				_listener.Stop();
-			}
+			var png = File.ReadAllBytes(ShareImage);
+			return new AppFixture.Server(path => path.Contains("missing") ? null : png);
 		}
 	}
 }

@@ -1,6 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
+using System.Threading.Tasks;
 using Android.Content;
 using FuelAndFury;
 using Jalreza.Core.Conversion;
@@ -85,12 +91,84 @@ namespace Jalreza.Tests
 				Directory.Delete(Temp, true);
 		}
 
+		//keeps AndroidEvents' handlers (and, with clear, starts with none) and puts them back when disposed
+		public static IDisposable KeepEvents(bool clear)
+		{
+			var fields = typeof(AndroidEvents).GetFields(BindingFlags.NonPublic | BindingFlags.Static);
+			var values = fields.Select(f => f.GetValue(null)).ToArray();
+			if (clear)
+				foreach (var field in fields)
+					field.SetValue(null, null);
+			return new Undo(() =>
+			{
+				for (int i = 0; i < fields.Length; i++)
+					fields[i].SetValue(null, values[i]);
+			});
+		}
+
 		//runs its action when disposed
 		public class Undo : IDisposable
 		{
 			private readonly Action _action;
 			public Undo(Action action) { _action = action; }
 			public void Dispose() { _action(); }
+		}
+
+		//an HTTP server on 127.0.0.1: answers each request with the body respond gives for its path (null: 404), and keeps the paths asked for
+		public sealed class Server : IDisposable
+		{
+			private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
+			public readonly List<string> Requests = new List<string>();
+			public readonly string Url;
+
+			public Server(Func<string, byte[]> respond)
+			{
+				_listener.Start();
+				Url = "http://127.0.0.1:" + ((IPEndPoint)_listener.LocalEndpoint).Port + "/";
+				Task.Run(async () =>
+				{
+					try
+					{
+						while (true)
+						{
+							using (var client = await _listener.AcceptTcpClientAsync())
+							using (var stream = client.GetStream())
+							{
+								var reader = new StreamReader(stream, Encoding.ASCII);
+								string path = reader.ReadLine().Split(' ')[1];
+								while (!string.IsNullOrEmpty(reader.ReadLine()))
+								{
+								}
+								byte[] body;
+								lock (Requests)
+								{
+									Requests.Add(path);
+									body = respond(path);
+								}
+								stream.Write(Encoding.ASCII.GetBytes((body != null ? "HTTP/1.1 200 OK" : "HTTP/1.1 404 Not Found") + "\r\nContent-Length: "
+									+ (body != null ? body.Length : 0) + "\r\nConnection: close\r\n\r\n"));
+								if (body != null)
+									stream.Write(body);
+							}
+						}
+					}
+					catch (Exception)
+					{
+						//the listener stopped
+					}
+				});
+			}
+
+			public int Count(string path)
+			{
+				lock (Requests)
+					return Requests.Count(request => request == path);
+			}
+
+			public void Dispose()
+			{
+				_listener.Stop();
+			}
 		}
 	}
 

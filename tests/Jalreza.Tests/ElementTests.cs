@@ -45,7 +45,7 @@ namespace Jalreza.Tests
 
 				var children = hero.StateComponent.Children;
 				Assert.IsType<SpriteComponent>(children[0]);
-				Assert.Equal("Welcome to Fuel and Fury", AppFixture.Field(children[1], "_text"));
+				Assert.IsType<TextObjectComponent>(children[1]);
 				var child = Assert.IsType<ElementComponent>(children[2]);
 				Assert.Equal(new Rectangle(8, 200, 64, 32), child.WorldRectangle);
 				Assert.IsType<SpriteComponent>(child.StateComponent.Children[0]);

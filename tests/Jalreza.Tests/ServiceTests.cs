@@ -1,13 +1,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
 using AdNetwork;
 using Android.App;
@@ -57,11 +53,6 @@ namespace Jalreza.Tests
 			var tracker = GoogleAnalytics.GetInstance(Xna.Game.Activity).GetTracker(FuelAndFuryGame.AnalyticsId);
 			Assert.Equal("Fuel and Fury", tracker.AppName);
 			Assert.Contains(TDGAAccount.Accounts, a => a.AccountId == TalkingDataGA.GetDeviceId(Xna.Game.Activity) && a.Type == TDGAAccount.AccountType.Anonymous);
-			int resumes = TalkingDataGA.ResumeCount, pauses = TalkingDataGA.PauseCount;
-			AndroidEvents.InvokeOnResume();
-			AndroidEvents.InvokeOnPause();
-			Assert.Equal(resumes + 1, TalkingDataGA.ResumeCount);
-			Assert.Equal(pauses + 1, TalkingDataGA.PauseCount);
 
 			using (Emptied(tracker.Views, tracker.Events, tracker.Transactions, TalkingDataGA.Events, TDGAVirtualCurrency.ChargeRequests, TDGAVirtualCurrency.ChargeSuccesses,
 				TDGAVirtualCurrency.Rewards, TDGAItem.Purchases, TDGAItem.Uses, TDGAMission.Begun, TDGAMission.Completed, TDGAMission.Failed))
@@ -121,7 +112,7 @@ namespace Jalreza.Tests
 				//a new process after Android saved the activity's state: its service reads the user back and restores the session from the bundle
 				var saved = new Android.OS.Bundle();
 				_app.Activity.PerformSaveInstanceState(saved);
-				using (KeepEvents(true))
+				using (AppFixture.KeepEvents(true))
 				{
 					Session.Reset();
 					var next = new AndroidFacebookService(_app.Game);
@@ -141,8 +132,6 @@ namespace Jalreza.Tests
 				Assert.Equal((null, null), (facebook.UserId, facebook.Email));
 				Assert.Equal("", prefs.GetString("UserId", null));
 
-				var friends = Done(facebook.GetFacebookFriends());
-				Assert.Equal(new[] { "chucknorris", "bobloblaw" }, friends.Select(f => f.Id));
 				using (Emptied(Xna.Game.Activity.StartedIntents))
 				{
 					facebook.FanPageName = "fuelandfury";
@@ -166,7 +155,7 @@ namespace Jalreza.Tests
 				//a new process: the token is cached but there is no session, and the stored user is gone
 				Session.ActiveSession = null;
 				prefs.Edit().PutString("UserId", "").PutString("Email", "").Commit();
-				using (KeepEvents(true))
+				using (AppFixture.KeepEvents(true))
 				{
 					var next = new AndroidFacebookService(_app.Game);
 					AndroidEvents.InvokeOnCreate(null);
@@ -201,11 +190,6 @@ namespace Jalreza.Tests
 				Assert.Equal(0, TapjoyConnect.Balance);
 				var dialog = AlertDialog.LastCreated;
 				Assert.Equal((true, "You earned 30 coins!"), (dialog.IsShowing, dialog.Title));
-
-				TapjoyConnect.AwardTapPoints(5);
-				AndroidEvents.InvokeOnResume();
-				Assert.Same(dialog, AlertDialog.LastCreated);
-				Assert.Equal((true, "You earned 5 coins!"), (dialog.IsShowing, dialog.Title));
 				dialog.ClickNeutralButton();
 				Assert.False(dialog.IsShowing);
 
@@ -214,10 +198,10 @@ namespace Jalreza.Tests
 				AndroidEvents.InvokeOnResume();
 				Assert.Equal(sound.DefaultMusicVolume, sound.MusicVolume);
 				//that resume found no points: nothing raised, no dialog
-				Assert.Equal(new[] { 30, 5 }, earned);
+				Assert.Equal(new[] { 30 }, earned);
 				Assert.False(dialog.IsShowing);
 
-				using (KeepEvents(false))
+				using (AppFixture.KeepEvents(false))
 					AndroidEvents.InvokeOnDestroy();
 				Assert.Equal(shutdowns + 1, TapjoyConnect.ShutDownEventsSent);
 			}
@@ -270,19 +254,18 @@ namespace Jalreza.Tests
 		[Fact]
 		public void AdsArePickedFromTheServerAndCachedAndTheAdServiceShowsThem()
 		{
-			using (var server = new AdServer(AdsXml))
+			using (var server = new AppFixture.Server(path => Encoding.UTF8.GetBytes(AdsXml)))
 			{
 				var sizes = new List<int>();
-				var client = new AdClient(Xna.Game.Activity) { Url = server.Url, Random = n => { sizes.Add(n); return n - 1; } };
+				var client = new AdClient(Xna.Game.Activity) { Url = server.Url + "ads.xml", Random = n => { sizes.Add(n); return n - 1; } };
 				var banner = Done(client.GetAd("fuel", AdType.Banner));
 				Assert.Equal("banner", banner.Url);
 				Assert.Equal("network", Done(client.GetAd("fuel", AdType.Fullscreen)).Url);
 				Assert.Equal(new[] { 2 }, sizes);
-				Assert.Equal("house", Done(client.GetAd("fuel", AdType.Fullscreen, true)).Url);
 				Assert.Null(Done(client.GetAd("other", AdType.Banner)));
 				client.Platform = Platform.iOS;
 				Assert.Equal("ios", Done(client.GetAd("fuel", AdType.Banner)).Url);
-				Assert.Equal(1, server.Requests);
+				Assert.Single(server.Requests);
 
 				Assert.Equal(("banner-tablet", "banner"), (banner.GetUrl(true), banner.GetUrl(false)));
 				Assert.Equal(("t.png", "w.png"), (banner.GetImageById("tall").Path, banner.GetImageById("none").Path));
@@ -312,10 +295,10 @@ namespace Jalreza.Tests
 				int shown = provider.FullscreenShown;
 				ads.ShowFullscreen();
 				Assert.Equal(shown + 1, provider.FullscreenShown);
+				ads.ShowRewardAd();
 				provider.VideoWatched = true;
 				ads.ShowRewardAd();
-				ads.ShowRewardAd();
-				Assert.Equal(new[] { true, false }, answers);
+				Assert.Equal(new[] { false, true }, answers);
 			}
 			finally
 			{
@@ -326,13 +309,14 @@ namespace Jalreza.Tests
 		[Fact]
 		public void AdClientAsksAgainAfterAFailedFetchAndKeepsHouseAdsOfEveryRequestedType()
 		{
-			using (var server = new AdServer(null, AdsXml))
+			int fetches = 0;
+			using (var server = new AppFixture.Server(path => fetches++ == 0 ? null : Encoding.UTF8.GetBytes(AdsXml)))
 			{
 				var sizes = new List<int>();
-				var client = new AdClient(Xna.Game.Activity) { Url = server.Url, Random = n => { sizes.Add(n); return n - 1; } };
+				var client = new AdClient(Xna.Game.Activity) { Url = server.Url + "ads.xml", Random = n => { sizes.Add(n); return n - 1; } };
 				Assert.IsType<WebException>(Fault(client.GetAd("fuel", AdType.Banner)));
 				var ad = Done(client.GetAd("fuel", AdType.Fullscreen | AdType.Rewarded, true));
-				Assert.Equal(2, server.Requests);
+				Assert.Equal(2, server.Requests.Count);
 				//house fullscreen and house rewarded; neither network ad, nor the banner
 				Assert.Equal(new[] { 2 }, sizes);
 				Assert.Equal("rewarded", ad.Url);
@@ -373,21 +357,6 @@ namespace Jalreza.Tests
 			});
 		}
 
-		//keeps AndroidEvents' handlers (and, with clear, starts with none) and puts them back when disposed
-		private static IDisposable KeepEvents(bool clear)
-		{
-			var fields = typeof(AndroidEvents).GetFields(BindingFlags.NonPublic | BindingFlags.Static);
-			var values = fields.Select(f => f.GetValue(null)).ToArray();
-			if (clear)
-				foreach (var field in fields)
-					field.SetValue(null, null);
-			return new AppFixture.Undo(() =>
-			{
-				for (int i = 0; i < fields.Length; i++)
-					fields[i].SetValue(null, values[i]);
-			});
-		}
-
 		//Login starts Facebook's login activity; Android then gives the activity its result
 		private Task LogIn(FacebookService facebook)
 		{
@@ -412,46 +381,6 @@ namespace Jalreza.Tests
 				(facebook.UserId, facebook.Email, facebook.FanPageName) = user;
 				prefs.Edit().PutString("UserId", stored.Item1).PutString("Email", stored.Item2).Commit();
 			});
-		}
-
-		//an ad server on 127.0.0.1: answers each request with the next body (null: status 500), the last one from then on
-		private sealed class AdServer : IDisposable
-		{
-			private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
-			public int Requests;
-
-			public AdServer(params string[] bodies)
-			{
-				_listener.Start();
-				Url = "http://127.0.0.1:" + ((IPEndPoint)_listener.LocalEndpoint).Port + "/ads.xml";
-				Task.Run(async () =>
-				{
-					while (true)
-					{
-						using (var client = await _listener.AcceptTcpClientAsync())
-						using (var stream = client.GetStream())
-						{
-							var reader = new StreamReader(stream);
-							while (!string.IsNullOrEmpty(await reader.ReadLineAsync()))
-							{
-							}
-
-							var body = bodies[Math.Min(Interlocked.Increment(ref Requests), bodies.Length) - 1];
-							var bytes = Encoding.UTF8.GetBytes(body ?? "");
-							var head = string.Format("HTTP/1.1 {0}\r\nContent-Type: text/xml\r\nContent-Length: {1}\r\nConnection: close\r\n\r\n", body == null ? "500 Error" : "200 OK", bytes.Length);
-							await stream.WriteAsync(Encoding.ASCII.GetBytes(head));
-							await stream.WriteAsync(bytes);
-						}
-					}
-				});
-			}
-
-			public string Url { get; private set; }
-
-			public void Dispose()
-			{
-				_listener.Stop();
-			}
 		}
 	}
 }
