@@ -118,7 +118,7 @@ namespace Jalreza.Tests
 		public sealed class Server : IDisposable
 		{
 			private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
-			public readonly List<string> Requests = new List<string>();
+			private readonly List<string> _requests = new List<string>();
 			public readonly string Url;
 
 			public Server(Func<string, byte[]> respond)
@@ -140,9 +140,9 @@ namespace Jalreza.Tests
 								{
 								}
 								byte[] body;
-								lock (Requests)
+								lock (_requests)
 								{
-									Requests.Add(path);
+									_requests.Add(path);
 									body = respond(path);
 								}
 								stream.Write(Encoding.ASCII.GetBytes((body != null ? "HTTP/1.1 200 OK" : "HTTP/1.1 404 Not Found") + "\r\nContent-Length: "
@@ -161,8 +161,8 @@ namespace Jalreza.Tests
 
 			public int Count(string path)
 			{
-				lock (Requests)
-					return Requests.Count(request => request == path);
+				lock (_requests)
+					return _requests.Count(request => request == path);
 			}
 
 			public void Dispose()

@@ -265,7 +265,7 @@ namespace Jalreza.Tests
 				Assert.Null(Done(client.GetAd("other", AdType.Banner)));
 				client.Platform = Platform.iOS;
 				Assert.Equal("ios", Done(client.GetAd("fuel", AdType.Banner)).Url);
-				Assert.Single(server.Requests);
+				Assert.Equal(1, server.Count("/ads.xml"));
 
 				Assert.Equal(("banner-tablet", "banner"), (banner.GetUrl(true), banner.GetUrl(false)));
 				Assert.Equal(("t.png", "w.png"), (banner.GetImageById("tall").Path, banner.GetImageById("none").Path));
@@ -316,7 +316,7 @@ namespace Jalreza.Tests
 				var client = new AdClient(Xna.Game.Activity) { Url = server.Url + "ads.xml", Random = n => { sizes.Add(n); return n - 1; } };
 				Assert.IsType<WebException>(Fault(client.GetAd("fuel", AdType.Banner)));
 				var ad = Done(client.GetAd("fuel", AdType.Fullscreen | AdType.Rewarded, true));
-				Assert.Equal(2, server.Requests.Count);
+				Assert.Equal(2, server.Count("/ads.xml"));
 				//house fullscreen and house rewarded; neither network ad, nor the banner
 				Assert.Equal(new[] { 2 }, sizes);
 				Assert.Equal("rewarded", ad.Url);
