@@ -220,13 +220,19 @@ namespace Jalreza.Tests
 		[Fact]
 		public void ImageCacheDownloadsOnceCallsBackAndThenServesFromTheCache()
 		{
-			using (var server = PngServer())
+			var answer = new ManualResetEventSlim();
+			using (var server = PngServer(answer))
 			{
+				//two callers ask before the download is done: both are called back
 				var cache = new ImageCache();
 				var loaded = new TaskCompletionSource<Drawable>();
+				var second = new TaskCompletionSource<Drawable>();
 				Assert.Null(cache.LoadImage(server.Url + "ad.png", image => loaded.TrySetResult(image)));
+				Assert.Null(cache.LoadImage(server.Url + "ad.png", image => second.TrySetResult(image)));
+				answer.Set();
 				var image = loaded.Task.WaitAsync(TimeSpan.FromSeconds(10)).Result;
 				Assert.Equal(64, image.IntrinsicWidth);
+				Assert.Same(image, second.Task.WaitAsync(TimeSpan.FromSeconds(10)).Result);
 
 				Assert.Same(image, cache.LoadImage(server.Url + "ad.png", null));
 				Assert.Equal(1, server.Count("/ad.png"));
@@ -283,10 +289,16 @@ namespace Jalreza.Tests
 		}
 
 		//serves the app's shareimage.png for any path but those with "missing" (404)
-		private static AppFixture.Server PngServer()
+		//answers once answer is set (at once without one)
+		private static AppFixture.Server PngServer(ManualResetEventSlim answer = null)
 		{
 			var png = File.ReadAllBytes(ShareImage);
-			return new AppFixture.Server(path => path.Contains("missing") ? null : png);
+			return new AppFixture.Server(path =>
+			{
+				if (answer != null)
+					answer.Wait();
+				return path.Contains("missing") ? null : png;
+			});
 		}
 	}
 }

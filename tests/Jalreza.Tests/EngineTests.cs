@@ -125,6 +125,11 @@ namespace Jalreza.Tests
 				Assert.Equal(15.2f, right[1].Y, 3);
 				//centre: (61 - 30) / 2
 				Assert.Equal(15.5f, LinePositions(texts[3])[1].X);
+				//a bounce scales the drawn text once, however many lines it has
+				var wrapped = (TextObjectComponent)texts[3];
+				wrapped.Bounce(0f, 1f, 2f, 2f);
+				wrapped.Update();
+				Assert.Equal(new Vector2(2f), AppFixture.Field(wrapped, "_renderScale"));
 
 				var literal = (TextObjectComponent)texts[2];
 				literal.SetText("aaa");
@@ -309,6 +314,9 @@ namespace Jalreza.Tests
 				Assert.NotSame(sprite, loader.LoadEffect("Sprite"));
 				Assert.NotSame(click, loader.LoadSound("click"));
 				Assert.NotSame(theme, loader.LoadMusic("theme"));
+				//unloaded music loads anew, not disposed
+				loader.UnloadMusic("theme");
+				Assert.False(loader.LoadMusic("theme").IsDisposed);
 				Assert.False(loader.LoadFont("Font", FontSize.Large).Texture.IsDisposed);
 				Assert.False(loader.GetDebugTexture().IsDisposed);
 			}

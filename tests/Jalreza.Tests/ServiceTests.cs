@@ -108,6 +108,8 @@ namespace Jalreza.Tests
 				Done(LogIn(facebook));
 				Assert.Equal(("42", "ann@example.com"), (facebook.UserId, facebook.Email));
 				Assert.Equal(("42", "ann@example.com"), (prefs.GetString("UserId", null), prefs.GetString("Email", null)));
+				//logging in again while the session is open completes at once
+				Done(facebook.Login());
 
 				//a new process after Android saved the activity's state: its service reads the user back and restores the session from the bundle
 				var saved = new Android.OS.Bundle();

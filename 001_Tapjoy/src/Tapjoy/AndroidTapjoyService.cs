@@ -131,7 +131,7 @@ namespace Jalreza.Tapjoy
             Microsoft.Xna.Framework.Game.Activity.RunOnUiThread(() =>
             {
                 string message = _languageService.GetString("tapjoyreward", false)
-                                                 .Replace("<0>", points.ToString())
+                                                 .Replace("<0>", (_alert != null && _alert.IsShowing ? _lastPoints + points : points).ToString())
                                                  .Replace("<1>", currencyName);
 
                 if (_alert == null)

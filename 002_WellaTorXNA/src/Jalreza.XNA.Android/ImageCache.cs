@@ -16,10 +16,12 @@ namespace Jalreza.XNA
 
         public Drawable LoadImage(string url, Action<Drawable> callback)
         {
-            _lookup[new Uri(url).ToString()] = new Lookup()
+            Lookup lookup;
+            if (!_lookup.TryGetValue(new Uri(url).ToString(), out lookup))
             {
-                CallBack = callback
-            };
+                _lookup[new Uri(url).ToString()] = lookup = new Lookup();
+            }
+            lookup.CallBack += callback;
             return ImageLoader.DefaultRequestImage(new Uri(url), this);
         }
 

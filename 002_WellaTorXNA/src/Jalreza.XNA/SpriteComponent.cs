@@ -313,7 +313,7 @@ namespace Jalreza.XNA
 			Image = _contentLoader.LoadTexture(texture, false);
 			if (Image == null)
 			{
-				throw new ArgumentException("A sprite in element " + ParentElement.ElementFile + " could not load an Image from texture " + texture);
+				throw new ArgumentException("A sprite in element " + (ParentElement != null ? ParentElement.ElementFile : null) + " could not load an Image from texture " + texture);
 			}
 		}
 
@@ -606,7 +606,7 @@ namespace Jalreza.XNA
 
             _cullBounds = new Rectangle();
 
-            if (HardCull && _rotate != 0f)
+            if (HardCull && (_rotate != 0f || ParentElement.RelativeRotation != 0f))
             {
                 float maxSize;
                 if (_renderDestination.Height > _renderDestination.Width)
@@ -617,8 +617,8 @@ namespace Jalreza.XNA
                 {
                     maxSize = _renderDestination.Width * MaxHypotenuseRatio;
                 }
-                _cullBounds.X = (int)(_location.X + _renderDestination.Width * 0.5f - maxSize);
-                _cullBounds.Y = (int)(_location.Y + _renderDestination.Height * 0.5f - maxSize);
+                _cullBounds.X = (int)(_renderPosition.X - maxSize);
+                _cullBounds.Y = (int)(_renderPosition.Y - maxSize);
                 _cullBounds.Width = (int)(maxSize * 2);
                 _cullBounds.Height = (int) (maxSize*2);
             }

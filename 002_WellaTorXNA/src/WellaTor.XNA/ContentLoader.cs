@@ -261,7 +261,7 @@ namespace Jalreza.XNA
       Song song = null;
       if (_musicCache.TryGetValue(assetName, out song))
       {
-        song.Dispose();
+        _content.UnloadAsset(Path.Combine(MusicDirectory, assetName));
         _musicCache.Remove(assetName);
       }
     }

@@ -327,6 +327,7 @@ namespace Jalreza.XNA
 			{
 				if( _bounceScale != 1f )
 				{
+					RenderGeometryInvalid = true;
 					if( _bounceScale > 1f )
 					{
 						_bounceScale -= _game.Elapsed;
@@ -425,6 +426,8 @@ namespace Jalreza.XNA
 						}
 					}
 					float newWidth = _spriteFont.MeasureString( currentLine + part ).X;
+					if( _fakeLarge ) newWidth *= 2f;
+					if( _scaleForeignLatin != null ) newWidth *= _scaleForeignLatin.Value;
 					if( newWidth > width )
 					{
 						_lines.Add( currentLine );
@@ -493,6 +496,8 @@ namespace Jalreza.XNA
 						if( currentLine == string.Empty )
 						{
 							float newWidth = _spriteFont.MeasureString( word ).X;
+							if( _fakeLarge ) newWidth *= 2f;
+							if( _scaleForeignLatin != null ) newWidth *= _scaleForeignLatin.Value;
 							if( newWidth <= width || !SplitOnHyphens( width, word, ref currentLine ) )
 								currentLine = word;
 						}
@@ -736,13 +741,15 @@ namespace Jalreza.XNA
 
 				if( _bounceScale != null )
 				{
-					_renderScale *= _bounceScale.Value;
 					textPosition.X = ( _boxBounds.Width * ( 1f - _bounceScale.Value ) ) * 0.5f;
 					textPosition.Y = ( _boxBounds.Height * ( 1f - _bounceScale.Value ) ) * 0.5f;
 					renderPosition += textPosition;
 				}
 				_linePositions.Add( renderPosition );
 			}
+
+			if( _bounceScale != null )
+				_renderScale *= _bounceScale.Value;
 		}
 
 		public void Bounce( float duration, float interval, float minScale, float maxScale )

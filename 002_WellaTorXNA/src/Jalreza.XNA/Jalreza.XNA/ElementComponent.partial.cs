@@ -1006,7 +1006,7 @@ namespace Jalreza.XNA
         }
         protected void SetState(ElementState state, bool forceRestart = false, short? startFrame = null)
         {
-            if (forceRestart || state != CurrentState || _newStateStartFrame != null)
+            if (forceRestart || state != CurrentState || startFrame != null)
             {
                 _newState = state;
                 _newStateStartFrame = startFrame;
@@ -1046,6 +1046,10 @@ namespace Jalreza.XNA
                 if (!string.IsNullOrEmpty(_stateComponent.ClickState))
                 {
                     _clickState = GetState(_stateComponent.ClickState);
+                }
+                else
+                {
+                    _clickState = null;
                 }
 
                 if (_newStateStartFrame != null)

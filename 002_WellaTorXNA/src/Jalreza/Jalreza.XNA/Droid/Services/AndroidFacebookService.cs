@@ -31,7 +31,7 @@ namespace BattlePillars.Droid
 
 		public override Task Login()
 		{
-			_loginSource = new TaskCompletionSource<bool>();
+			TaskCompletionSource<bool> loginSource = _loginSource = new TaskCompletionSource<bool>();
 
 			Session session = Session.ActiveSession;
 
@@ -49,7 +49,7 @@ namespace BattlePillars.Droid
 				Session.OpenActiveSession(Microsoft.Xna.Framework.Game.Activity, true, this);
 			}
 
-			return _loginSource.Task;
+			return loginSource.Task;
 		}
 
 		public override Task Logout()
@@ -135,6 +135,11 @@ namespace BattlePillars.Droid
 				if (String.IsNullOrEmpty(UserId))
 				{
 					Request.ExecuteMeRequestAsync(session, this);
+				}
+				else if (_loginSource != null)
+				{
+					_loginSource.SetResult(true);
+					_loginSource = null;
 				}
 			}
 			else if (exception != null && _loginSource != null)
