@@ -16,8 +16,8 @@ namespace Jalreza.XNA
 
         public override void Start(string analyticsId, string appName, string appId)
         {
-            GoogleAnalytics gainstance = GoogleAnalytics.GetInstance(Microsoft.Xna.Framework.Game.Activity);
-            _tracker = gainstance.GetTracker(analyticsId);
+            GoogleAnalytics googleAnalytics = GoogleAnalytics.GetInstance(Microsoft.Xna.Framework.Game.Activity);
+            _tracker = googleAnalytics.GetTracker(analyticsId);
             _tracker.SetAppName(appName);
 
             string installerId = Microsoft.Xna.Framework.Game.Activity.PackageManager.GetInstallerPackageName(Microsoft.Xna.Framework.Game.Activity.PackageName);

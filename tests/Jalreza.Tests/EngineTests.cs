@@ -358,7 +358,7 @@ namespace Jalreza.Tests
 				nextSecond();
 				for (int i = 0; i < 4; i++)
 					sounds.PlaySound("hum");
-				//while it plays, a sound gets at most 2 extra instances a second (_dispoasbaleLimit)
+				//while it plays, a sound gets at most 2 extra instances a second (_disposableLimit)
 				var first = instances["hum"];
 				Assert.Equal(SoundState.Playing, first.State);
 				Assert.Equal(2, extras.Count);

@@ -11,10 +11,10 @@ namespace Jalreza.XNA
 {
 	public class TextObjectComponent : BaseDrawableGameComponent
 	{
-		public static readonly Vector2 BrdrV = new Vector2( 0f, new ScreenUnit( 2f ) );
-		public static readonly Vector2 BrdrH = new Vector2( new ScreenUnit( 2f ), 0f );
-		public static readonly Vector2 BrdrD1 = new Vector2( new ScreenUnit(  2f ), new ScreenUnit( 2f ) );
-		public static readonly Vector2 BrdrD2 = new Vector2( new ScreenUnit( -2f ), new ScreenUnit( 2f ) );
+		public static readonly Vector2 BorderVertical = new Vector2( 0f, new ScreenUnit( 2f ) );
+		public static readonly Vector2 BorderHorizontal = new Vector2( new ScreenUnit( 2f ), 0f );
+		public static readonly Vector2 BorderDiagonal1 = new Vector2( new ScreenUnit(  2f ), new ScreenUnit( 2f ) );
+		public static readonly Vector2 BorderDiagonal2 = new Vector2( new ScreenUnit( -2f ), new ScreenUnit( 2f ) );
 
 		public TextObject TextObject;
 		protected LanguageService _languageService;
@@ -365,15 +365,15 @@ namespace Jalreza.XNA
 					{
 						if( _game.GraphicsLevel > 0 )
 						{
-							_spriteBatch.DrawString( _spriteFont, _lines[i], _linePositions[i] + BrdrV, _renderBorderColor, _rotate, _boxOrigin, _renderScale, SpriteEffects.None, 0f );
-							_spriteBatch.DrawString( _spriteFont, _lines[i], _linePositions[i] + BrdrH, _renderBorderColor, _rotate, _boxOrigin, _renderScale, SpriteEffects.None, 0f );
-							_spriteBatch.DrawString( _spriteFont, _lines[i], _linePositions[i] - BrdrV, _renderBorderColor, _rotate, _boxOrigin, _renderScale, SpriteEffects.None, 0f );
-							_spriteBatch.DrawString( _spriteFont, _lines[i], _linePositions[i] - BrdrH, _renderBorderColor, _rotate, _boxOrigin, _renderScale, SpriteEffects.None, 0f );
+							_spriteBatch.DrawString( _spriteFont, _lines[i], _linePositions[i] + BorderVertical, _renderBorderColor, _rotate, _boxOrigin, _renderScale, SpriteEffects.None, 0f );
+							_spriteBatch.DrawString( _spriteFont, _lines[i], _linePositions[i] + BorderHorizontal, _renderBorderColor, _rotate, _boxOrigin, _renderScale, SpriteEffects.None, 0f );
+							_spriteBatch.DrawString( _spriteFont, _lines[i], _linePositions[i] - BorderVertical, _renderBorderColor, _rotate, _boxOrigin, _renderScale, SpriteEffects.None, 0f );
+							_spriteBatch.DrawString( _spriteFont, _lines[i], _linePositions[i] - BorderHorizontal, _renderBorderColor, _rotate, _boxOrigin, _renderScale, SpriteEffects.None, 0f );
 						}
-						_spriteBatch.DrawString( _spriteFont, _lines[i], _linePositions[i] + BrdrD1, _renderBorderColor, _rotate, _boxOrigin, _renderScale, SpriteEffects.None, 0f );
-						_spriteBatch.DrawString( _spriteFont, _lines[i], _linePositions[i] + BrdrD2, _renderBorderColor, _rotate, _boxOrigin, _renderScale, SpriteEffects.None, 0f );
-						_spriteBatch.DrawString( _spriteFont, _lines[i], _linePositions[i] - BrdrD1, _renderBorderColor, _rotate, _boxOrigin, _renderScale, SpriteEffects.None, 0f );
-						_spriteBatch.DrawString( _spriteFont, _lines[i], _linePositions[i] - BrdrD2, _renderBorderColor, _rotate, _boxOrigin, _renderScale, SpriteEffects.None, 0f );
+						_spriteBatch.DrawString( _spriteFont, _lines[i], _linePositions[i] + BorderDiagonal1, _renderBorderColor, _rotate, _boxOrigin, _renderScale, SpriteEffects.None, 0f );
+						_spriteBatch.DrawString( _spriteFont, _lines[i], _linePositions[i] + BorderDiagonal2, _renderBorderColor, _rotate, _boxOrigin, _renderScale, SpriteEffects.None, 0f );
+						_spriteBatch.DrawString( _spriteFont, _lines[i], _linePositions[i] - BorderDiagonal1, _renderBorderColor, _rotate, _boxOrigin, _renderScale, SpriteEffects.None, 0f );
+						_spriteBatch.DrawString( _spriteFont, _lines[i], _linePositions[i] - BorderDiagonal2, _renderBorderColor, _rotate, _boxOrigin, _renderScale, SpriteEffects.None, 0f );
 					}
 
 					_spriteBatch.DrawString( _spriteFont, _lines[i], _linePositions[i], RenderColor, _rotate, _boxOrigin, _renderScale, SpriteEffects.None, 0f );

@@ -31,7 +31,7 @@ namespace Jalreza.XNA
 		private Dictionary<string, int> _disposableCount;
 		private float _disposableCounter = 0;
 		private float _disposableRefreshTime = 1;
-		private float _dispoasbaleLimit = 2;
+		private float _disposableLimit = 2;
 
 		public int removeAndLoad;
 
@@ -56,7 +56,7 @@ namespace Jalreza.XNA
 			_instances = new Dictionary<string, SoundEffectInstance>();
 			_disposableCount = new Dictionary<string, int>();
 			_disposableRefreshTime = 1;
-			_dispoasbaleLimit = 2;
+			_disposableLimit = 2;
 
 			game.Backgrounded += delegate { OnBackgrounded(); };
 			game.Resumed += delegate { OnResumed(); };
@@ -76,7 +76,7 @@ namespace Jalreza.XNA
 					}
 
 
-					if (_disposableCount[name] < _dispoasbaleLimit)
+					if (_disposableCount[name] < _disposableLimit)
 					{
 						if (_disposableInstances.Count < _maxSounds - _instances.Count)
 						{
