@@ -74,8 +74,8 @@ namespace Jalreza.XNA
                     TDGAVirtualCurrency.OnChargeSuccess(transactionId);
 
                     long itemPriceMicros = (long)Math.Round(product.PriceUSD * 1000000.0);
-                    Transaction trans = new Transaction.Builder(transactionId, itemPriceMicros).SetCurrencyCode("USD").SetAffiliation("In-App Store").SetTotalTaxInMicros((long)0).SetShippingCostInMicros((long)0).Build();
-                    Transaction.Item item = new Transaction.Item.Builder(product.Id, product.Id, itemPriceMicros, (long)1).SetProductCategory("IAPs").Build();
+                    Transaction trans = new Transaction.Builder(transactionId, itemPriceMicros).SetCurrencyCode("USD").SetAffiliation("In-App Store").SetTotalTaxInMicros(0).SetShippingCostInMicros(0).Build();
+                    Transaction.Item item = new Transaction.Item.Builder(product.Id, product.Id, itemPriceMicros, 1).SetProductCategory("IAPs").Build();
                     trans.AddItem(item);
                     _tracker.TrackTransaction(trans);
                 }

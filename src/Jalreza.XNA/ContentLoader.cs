@@ -219,7 +219,7 @@ namespace Jalreza.XNA
         return font;
       }
 
-      return _fontCache[name] = font = LoadFontAsTexture(name);
+      return _fontCache[name] = LoadFontAsTexture(name);
     }
 
     public virtual SoundEffect LoadSound(string name)
@@ -231,7 +231,7 @@ namespace Jalreza.XNA
         return sound;
       }
 
-      return sound = _soundCache[name] = _content.Load<SoundEffect>(Path.Combine(SoundsDirectory, name));
+      return _soundCache[name] = _content.Load<SoundEffect>(Path.Combine(SoundsDirectory, name));
     }
 
     public virtual Song LoadMusic(string name)
@@ -258,8 +258,7 @@ namespace Jalreza.XNA
 
     public void UnloadMusic(string assetName)
     {
-      Song song = null;
-      if (_musicCache.TryGetValue(assetName, out song))
+      if (_musicCache.ContainsKey(assetName))
       {
         _content.UnloadAsset(Path.Combine(MusicDirectory, assetName));
         _musicCache.Remove(assetName);

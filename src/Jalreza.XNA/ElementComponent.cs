@@ -247,7 +247,7 @@ namespace Jalreza.XNA
             {
                 if (!string.IsNullOrEmpty(ElementFile))
                 {
-                    Element = _binaryLoader.LoadElement(ElementFile) as Element;
+                    Element = _binaryLoader.LoadElement(ElementFile);
                     if (Element == null)
                     {
                         throw new Exception("ElementFile is not a file name that exists in this project");
@@ -363,19 +363,19 @@ namespace Jalreza.XNA
                 }
                 if (float.IsNaN(_left))
                 {
-                    _left = (float)ChildElement.Left;
+                    _left = ChildElement.Left;
                 }
                 if (float.IsNaN(_top))
                 {
-                    _top = (float)ChildElement.Top;
+                    _top = ChildElement.Top;
                 }
                 if (float.IsNaN(_right))
                 {
-                    _right = (float)ChildElement.Right;
+                    _right = ChildElement.Right;
                 }
                 if (float.IsNaN(_bottom))
                 {
-                    _bottom = (float)ChildElement.Bottom;
+                    _bottom = ChildElement.Bottom;
                 }
                 if (_width.HasValue && float.IsNaN(_width.Value))
                 {
@@ -421,11 +421,11 @@ namespace Jalreza.XNA
                 }
                 if (float.IsNaN(_translateX))
                 {
-                    _translateX = (float)ChildElement.TranslateX;
+                    _translateX = ChildElement.TranslateX;
                 }
                 if (float.IsNaN(_translateY))
                 {
-                    _translateY = (float)ChildElement.TranslateY;
+                    _translateY = ChildElement.TranslateY;
                 }
                 if (_alpha == null)
                 {
@@ -1132,35 +1132,35 @@ namespace Jalreza.XNA
                 }
                 if (nextFrame.Left.HasValue)
                 {
-                    Left = (float)nextFrame.Left.Value;
+                    Left = nextFrame.Left.Value;
                 }
                 if (nextFrame.Top.HasValue)
                 {
-                    Top = (float)nextFrame.Top.Value;
+                    Top = nextFrame.Top.Value;
                 }
                 if (nextFrame.Right.HasValue)
                 {
-                    Right = (float)nextFrame.Right.Value;
+                    Right = nextFrame.Right.Value;
                 }
                 if (nextFrame.Bottom.HasValue)
                 {
-                    Bottom = (float)nextFrame.Bottom.Value;
+                    Bottom = nextFrame.Bottom.Value;
                 }
                 if (nextFrame.TranslateX.HasValue)
                 {
-                    TranslateX = (float)nextFrame.TranslateX.Value;
+                    TranslateX = nextFrame.TranslateX.Value;
                 }
                 if (nextFrame.TranslateY.HasValue)
                 {
-                    TranslateY = (float)nextFrame.TranslateY.Value;
+                    TranslateY = nextFrame.TranslateY.Value;
                 }
                 if (nextFrame.Width.HasValue)
                 {
-                    Width = (float)nextFrame.Width.Value;
+                    Width = nextFrame.Width.Value;
                 }
                 if (nextFrame.Height.HasValue)
                 {
-                    Height = (float)nextFrame.Height.Value;
+                    Height = nextFrame.Height.Value;
                 }
                 if (nextFrame.OriginX.HasValue)
                 {

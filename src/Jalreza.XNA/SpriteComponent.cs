@@ -668,10 +668,8 @@ namespace Jalreza.XNA
             _renderRotate = _rotate;
             _renderOrigin = new Vector2(_originX * rect.Width, _originY * rect.Height);
 
-            var flipHorizontal = _flipHorizontal;
-
             _spriteEffects = SpriteEffects.None;
-            if (flipHorizontal)
+            if (_flipHorizontal)
             {
                 _spriteEffects |= SpriteEffects.FlipHorizontally;
             }

@@ -309,7 +309,7 @@ namespace Jalreza.XNA
 			if( _bounceDuration != null )
 			{
 				_bounceCounter += _game.Elapsed;
-				float delta = (float)( _bounceCounter % _bounceInterval / _bounceInterval );
+				float delta = _bounceCounter % _bounceInterval / _bounceInterval;
 				if( Math.Ceiling( _bounceCounter / _bounceInterval ) % 2d == 1d )
 				{
 					delta = _bounceMinScale + ( _bounceMaxScale - _bounceMinScale ) * delta;

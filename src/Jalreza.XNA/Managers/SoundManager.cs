@@ -99,10 +99,8 @@ namespace Jalreza.XNA
 										.FirstOrDefault();
 							}
 
-							var name2 = sound.Name;
-
 							sound.Value.Dispose();
-							_instances.Remove(name2);
+							_instances.Remove(sound.Name);
 
 							soundEffectInstance = _contentLoader.LoadSound(name).CreateInstance();
 							_disposableInstances.Add(soundEffectInstance);
@@ -128,10 +126,8 @@ namespace Jalreza.XNA
 								.Select(s => new { Name = s.Key, Value = s.Value })
 								.FirstOrDefault();
 					}
-					var name2 = sound.Name;
-
 					sound.Value.Dispose();
-					_instances.Remove(name2);
+					_instances.Remove(sound.Name);
 				}
 
 				soundEffectInstance = _contentLoader.LoadSound(name).CreateInstance();

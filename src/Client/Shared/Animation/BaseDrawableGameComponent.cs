@@ -38,7 +38,7 @@ namespace Jalreza.XNA
 
         public Color RenderColor;
         public bool RenderColorInvalid;
-        protected Color _color = new Color(255, 255, 255);
+        protected Color _color = Color.White;
 
         protected SpriteBatch _spriteBatch;
         protected ContentLoader _contentLoader;
