@@ -18,7 +18,7 @@ using Xunit;
 
 namespace Jalreza.Tests
 {
-	//jobs 11 to 17: the Android layer as MainActivity's game registered it
+	//the Android layer as MainActivity's game registered it
 	[Collection("App")]
 	public class AndroidTests
 	{

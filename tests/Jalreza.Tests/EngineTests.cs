@@ -17,7 +17,7 @@ using Xunit;
 
 namespace Jalreza.Tests
 {
-	//jobs 2 to 10: buttons, texts, sprites, content, sound, screen, input, frame rate, game states
+	//buttons, texts, sprites, content, sound, screen, input, frame rate, game states
 	[Collection("App")]
 	public class EngineTests
 	{
